@@ -1,0 +1,130 @@
+using System.Data;
+using System.Data.SqlClient;
+using System.Windows.Input;
+using DbControl.LangResource;
+using DbControl.Model;
+
+namespace DbControl.ViewModel
+{
+    /// <summary>
+    /// Preview tab whose title is the log text followed directly by the database name.
+    /// </summary>
+    public class TablePreviewViewModel1 : WorkspaceViewModel
+    {
+        private RelayCommand updateCommand;
+
+        #region Fields
+
+        private DataTable _dataTable;
+        private SqlConnectionStringBuilder _stringBuilder;
+        private string _database;
+
+        public DataTable dataTable
+        {
+            get { return _dataTable; }
+            set
+            {
+                if (value == _dataTable)
+                    return;
+
+                _dataTable = value;
+                // The property name is lower-case "dataTable" and must match the binding path
+                // exactly.
+                base.OnPropertyChanged("dataTable");
+            }
+        }
+
+        public override string DisplayName
+        {
+            get { return base.DisplayName; }
+            protected set
+            {
+                base.DisplayName = value;
+                base.OnPropertyChanged("DisplayName");
+            }
+        }
+
+        public string Database
+        {
+            get { return _database; }
+            set
+            {
+                if (value == _database)
+                    return;
+
+                _database = value;
+                base.OnPropertyChanged("Database");
+            }
+        }
+
+        #endregion
+
+        #region Constructors
+
+        /// <summary>
+        /// Metoda konstruktora
+        /// </summary>
+        /// <param name="dt"></param>
+        public TablePreviewViewModel1(DataTable dt)
+        {
+            dataTable = dt;
+            // With this constructor no connection builder is kept, so the Update command cannot
+            // reload the table.
+            DisplayName = dt.TableName;
+        }
+
+        /// <summary>
+        /// Metoda konstruktora
+        /// </summary>
+        /// <param name="stringBuilder"></param>
+        /// <param name="dt"></param>
+        /// <param name="displayName"></param>
+        /// <param name="database"></param>
+        public TablePreviewViewModel1(SqlConnectionStringBuilder stringBuilder, DataTable dt, string displayName, string database)
+        {
+            _stringBuilder = stringBuilder;
+            dataTable = dt;
+            Database = database;
+            // No separator is added, so the resource text itself has to end with whatever spacing
+            // is wanted before the name.
+            DisplayName = LangResource.LangResource.DelSetMsgLog + Database;
+        }
+
+        #endregion // Constructors
+
+        #region Update command
+
+        public ICommand UpdateCommand
+        {
+            get
+            {
+                if (updateCommand == null)
+                {
+                    // Created once on first access, so every binding shares the same command
+                    // instance.
+                    updateCommand = new RelayCommand(param => Update());
+                }
+                return updateCommand;
+            }
+        }
+
+        #endregion
+
+        #region Methods
+
+        public override void UpdateLanguage()
+        {
+            // Rebuilt from the current resource text so the title follows a language switch.
+            DisplayName = LangResource.LangResource.DelSetMsgLog + Database;
+        }
+
+        void Update()
+        {
+            // Reloads the whole table by its current name, passing "Id" as the last argument;
+            // needs the builder from the four-argument constructor.
+            dataTable = SqlDbObjectsAccess.GetDataTable(_stringBuilder, dataTable.TableName, "Id");
+        }
+
+        #endregion //Methods
+    }
+}
