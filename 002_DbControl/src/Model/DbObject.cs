@@ -1,6 +1,5 @@
 using System.Data;
 using System.Data.SqlClient;
-using DbControl.Halpers;
 
 namespace DbControl.Model
 {

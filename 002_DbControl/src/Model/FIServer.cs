@@ -4,7 +4,6 @@ using System.Linq;
 using System.Xml.Serialization;
 using System.ComponentModel;
 using System.Management;
-using DsWpfTools.Console;
 
 
 

@@ -6,7 +6,6 @@ using System.Text.RegularExpressions;
 using System.Windows.Input;
 using Microsoft.Win32.TaskScheduler;
 using DbControl.DataAccess;
-using DsWpfTools.Commands;
 using DbControl.Model;
 using DbControl.LangResource;
 

@@ -393,7 +393,7 @@ namespace DbControl.ViewModel
                 string msg = _dbObject.Name + LangResource.LangResource.DbMsgDbLoadError + LangResource.LangResource.AppMsgDetails;
                 // The message is posted through the dispatcher because this check also runs from
                 // the constructor, and the call may come from a thread other than the UI thread.
-                Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Send, new Action(() => UiMessage.Display(msg, ex.Message, UiMessage.eType.Info)));
+                Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Send, new System.Action(() => UiMessage.Display(msg, ex.Message, UiMessage.eType.Info)));
                 // IsValidConnection is set in both branches, so a caller can read the last result
                 // without running the check again.
                 IsValidConnection = false;

@@ -145,7 +145,7 @@ namespace DbControl.ViewModel
                 PieSeries pieSeries1 = Plot.Series[0] as PieSeries;
                 // Slice 0 is always the used-space slice added first in PlotPieModel, so only its
                 // label depends on the language.
-                pieSeries1.Slices[0].Label = LangResource.LangResource.SStatsUsed;
+                pieSeries1.Slices[0] = new PieSlice(LangResource.LangResource.SStatsUsed, pieSeries1.Slices[0].Value) { Fill = pieSeries1.Slices[0].Fill };
             }
             Plot.InvalidatePlot(true);
             DisplayName = LangResource.LangResource.SStatsTitle + " (" + ServerVM.Name + ")";

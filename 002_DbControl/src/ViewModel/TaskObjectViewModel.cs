@@ -360,7 +360,7 @@ namespace DbControl.ViewModel
             {
                 // Opens a connection to the scheduler on the task's server with the current
                 // credentials; an unreachable server surfaces as FileNotFoundException below.
-                TaskService ts = new TaskService(Location.Name, null, null, null, false);
+                TaskService ts = new TaskService(Location.Name, null, null, (string)null, false);
                 // The task is removed from the server first, then from the repository and the
                 // saved factory model, in that order.
                 ts.RootFolder.DeleteTask(Name, true);
@@ -394,7 +394,7 @@ namespace DbControl.ViewModel
             {
                 // True in SaveOrEdit creates a new task and false updates the existing one with
                 // the same name.
-                using (TaskService ts = new TaskService(Location.Name, null, null, null, false))
+                using (TaskService ts = new TaskService(Location.Name, null, null, (string)null, false))
                 {
                     if (SaveOrEdit)
                     {
