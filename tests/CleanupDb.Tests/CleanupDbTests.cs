@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -6,64 +7,148 @@ namespace CleanupDb.Tests
 {
     public class CleanupDbTests
     {
+        private const string Stopped = "PRODSRV01\tCollector.Line1\tRunning -> Stopped";
+        private const string Restarted = "PRODSRV01\tCollector.Line1\tStopped -> Running";
+
+        private static string Script => File.ReadAllText(Path.Combine("SqlScripts", "ProcEXEC.sql"));
+
+        /// <summary>
+        /// The entries with the first line of each message: Mono's SqlClient repeats a server
+        /// message on a second line.
+        /// </summary>
+        private static (EventLogEntryType, string)[] FirstLines(CleanupDbRun run) =>
+            run.Entries().Select(e => (e.Type, e.Message.Split('\n')[0])).ToArray();
+
+        /// <summary>A run whose Line1 has its SQL Server and a running collector.</summary>
+        private static CleanupDbRun LineWithServers()
+        {
+            var run = new CleanupDbRun();
+            run.StartSqlServer("Line1_Results", "cleanup", "Cleanup#2026");
+            run.SetService("PRODSRV01", "Collector.Line1", "Running");
+            return run;
+        }
+
+        [Fact]
+        public void CleanupStopsCollectorRunsScriptAndRestartsCollector()
+        {
+            using (var run = LineWithServers())
+            {
+                run.Run("Line1");
+
+                Assert.Equal(new[] { ("Line1_Results", Script) }, run.Batches());
+                Assert.Equal(new[] { Stopped, Restarted }, run.Transitions());
+                Assert.Equal(new[]
+                {
+                    (EventLogEntryType.Information, "Line1; Message: CleanupDb: deleting expired results"),
+                    (EventLogEntryType.Information, "Line1; Message: CleanupDb: deletion finished")
+                }, FirstLines(run));
+            }
+        }
+
+        [Fact]
+        public void DeleteOnlyRunsScriptWithoutTouchingCollector()
+        {
+            using (var run = LineWithServers())
+            {
+                run.Run("Line1", "DeleteOnly");
+
+                Assert.Equal(new[] { ("Line1_Results", Script) }, run.Batches());
+                Assert.Empty(run.Transitions());
+            }
+        }
+
+        [Fact]
+        public void FailedLoginIsLoggedAndCollectorRestartedAllTheSame()
+        {
+            using (var run = LineWithServers())
+            {
+                run.Replace("FactoryData.xml", "Password=\"Cleanup#2026\"", "Password=\"Wrong#2026\"");
+                run.Run("Line1");
+
+                Assert.Empty(run.Batches());
+                Assert.Equal(new[] { Stopped, Restarted }, run.Transitions());
+                Assert.Equal(new[] { (EventLogEntryType.Error, "Line1; Message: Login failed for user 'cleanup'.") }, FirstLines(run));
+            }
+        }
+
+        [Fact]
+        public void CollectorMissingOnItsServerIsLoggedAndScriptNotRun()
+        {
+            using (var run = new CleanupDbRun())
+            {
+                run.StartSqlServer("Line1_Results", "cleanup", "Cleanup#2026");
+                run.Run("Line1");
+
+                Assert.Empty(run.Batches());
+                var entry = Assert.Single(run.Entries());
+                Assert.Equal(EventLogEntryType.Error, entry.Type);
+                Assert.StartsWith("Line1; Message: Collector.Line1 could not be stopped on PRODSRV01 because: ", entry.Message);
+            }
+        }
+
         [Fact]
         public void MissingLineArgumentIsReported()
         {
-            var run = new CleanupDbRun();
-            run.Run();
+            using (var run = new CleanupDbRun())
+            {
+                run.Run();
 
-            var entry = Assert.Single(run.Entries());
-            Assert.Equal(EventLogEntryType.Error, entry.Type);
-            Assert.StartsWith("Input argument missing: Please specify the line.", entry.Message);
+                var entry = Assert.Single(run.Entries());
+                Assert.Equal(EventLogEntryType.Error, entry.Type);
+                Assert.StartsWith("Input argument missing: Please specify the line.", entry.Message);
+            }
         }
 
         [Fact]
         public void FactoryDataPathThatDoesNotExistIsReported()
         {
-            var run = new CleanupDbRun();
-            run.SetAppSetting("FactoryData", "Missing/FactoryData.xml");
-            run.Run("Line1");
+            using (var run = new CleanupDbRun())
+            {
+                run.SetAppSetting("FactoryData", "Missing/FactoryData.xml");
+                run.Run("Line1");
 
-            var entry = Assert.Single(run.Entries());
-            Assert.Equal(EventLogEntryType.Error, entry.Type);
-            Assert.Equal("The file path to the FactoryData.xml defined in the CleanupDb.exe.config does not exist. Please check: Missing/FactoryData.xml", entry.Message);
+                Assert.Equal(new[] { (EventLogEntryType.Error, "The file path to the FactoryData.xml defined in the CleanupDb.exe.config does not exist. Please check: Missing/FactoryData.xml") }, run.Entries());
+            }
         }
 
         [Fact]
         public void LineThatFactoryDataDoesNotHoldIsReported()
         {
-            var run = new CleanupDbRun();
-            run.Run("Line9");
+            using (var run = new CleanupDbRun())
+            {
+                run.Run("Line9");
 
-            var entry = Assert.Single(run.Entries());
-            Assert.Equal(EventLogEntryType.Error, entry.Type);
-            Assert.Equal("The FactoryData.xml does not contain a line with name Line9", entry.Message);
+                Assert.Equal(new[] { (EventLogEntryType.Error, "The FactoryData.xml does not contain a line with name Line9") }, run.Entries());
+            }
         }
 
         [Fact]
         public void LineWithoutCollectorIsWarnedAndScriptStillRun()
         {
-            var run = new CleanupDbRun();
-            run.UseFactoryData("FactoryDataNoCollector.xml");
-            run.Run("Line1");
+            using (var run = new CleanupDbRun())
+            {
+                run.UseFactoryData("FactoryDataNoCollector.xml");
+                run.StartSqlServer("Line1_Results", "cleanup", "Cleanup#2026");
+                run.Run("Line1");
 
-            var entries = run.Entries();
-            Assert.Equal((EventLogEntryType.Warning, "The collector service is not properly defined for line Line1"), entries[0]);
-            // No SQL Server listens, so the script's run ends in a logged connection error.
-            Assert.Equal(EventLogEntryType.Error, entries[1].Type);
-            Assert.StartsWith("Line1; Message: ", entries[1].Message);
+                Assert.Equal((EventLogEntryType.Warning, "The collector service is not properly defined for line Line1"), run.Entries()[0]);
+                Assert.Equal(new[] { ("Line1_Results", Script) }, run.Batches());
+            }
         }
 
         [Fact]
         public void FactoryDataInVersion2IsRead()
         {
-            var run = new CleanupDbRun();
-            run.UseFactoryData("FactoryDataV2.xml");
-            run.Run("Line1");
+            using (var run = new CleanupDbRun())
+            {
+                run.UseFactoryData("FactoryDataV2.xml");
+                run.StartSqlServer("Line1_Results", "cleanup", "Cleanup#2026");
+                run.SetService("OLDSRV01", "Collector.Line1", "Running");
+                run.Run("Line1");
 
-            var entry = run.Entries().First();
-            Assert.Equal(EventLogEntryType.Error, entry.Type);
-            Assert.StartsWith("Line1; Message: Collector.Line1 could not be stopped on OLDSRV01 because: ", entry.Message);
+                Assert.Equal(new[] { ("Line1_Results", Script) }, run.Batches());
+                Assert.Equal(new[] { "OLDSRV01\tCollector.Line1\tRunning -> Stopped", "OLDSRV01\tCollector.Line1\tStopped -> Running" }, run.Transitions());
+            }
         }
     }
 }
