@@ -1,5 +1,6 @@
 using System.Windows;
 using DbControl.Model;
+using DbControl.ViewModel;
 
 namespace DbControl
 {
@@ -12,5 +13,18 @@ namespace DbControl
         public static bool IsExpanded;
         public static ModuleTree ProdDbModTree;
         public static ModuleTree ShrinkDbModTree;
+
+        /// <summary>
+        /// Opens the main window. The view model is created here, on the UI thread of the running
+        /// application, because its constructor starts a DispatcherTimer.
+        /// </summary>
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+
+            var window = new MainWindow();
+            window.DataContext = new MainWindowViewModel(true);
+            window.Show();
+        }
     }
 }

@@ -7,6 +7,9 @@ using DbControl.Model;
 using Xunit;
 using Lang = DbControl.LangResource.LangResource;
 
+// UiMessage hands messages to one static monitor, which the tests attach in turn.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace DbControl.Tests
 {
     public class FactoryModelTests

@@ -33,9 +33,8 @@ namespace DbControl.Model
             }
             catch (Exception ex)
             {
-                // The failure path reuses the success text and appends the details text, with the
-                // exception message passed separately.
-                UiMessage.Display(SqlConStringBuilder.InitialCatalog + LangResource.LangResource.SqlMsgLogShrinkSuccess + LangResource.LangResource.AppMsgDetails, ex.Message, UiMessage.eType.Warning);
+                // The details text is appended, with the exception message passed separately.
+                UiMessage.Display(SqlConStringBuilder.InitialCatalog + LangResource.LangResource.SqlMsgLogShrinkFail + LangResource.LangResource.AppMsgDetails, ex.Message, UiMessage.eType.Warning);
             }
             finally
             {

@@ -172,9 +172,8 @@ namespace DbControl.ViewModel
                 {
                     var SelectedServerVM = AllServers.Where(c => c.CouldConnect & c.IsSelected).Single();
 
-                    // Allows only one statistics tab per server, matched by the tab's DisplayName
-                    // against the server name.
-                    if (!_workspaces.Any(n => n.DisplayName == SelectedServerVM.Name))
+                    // Allows only one statistics tab per server, matched by the tab's server name.
+                    if (!_workspaces.Any(n => (n as ServerStatisticsViewModel)?.ServerVM.Name == SelectedServerVM.Name))
                     {
                         bool bLoaded = SelectedServerVM.LoadDriveInfo();
 

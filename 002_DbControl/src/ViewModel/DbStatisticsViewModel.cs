@@ -832,11 +832,11 @@ namespace DbControl.ViewModel
         #region IDataErrorInfo members
         string IDataErrorInfo.Error
         {
-            get { return (Parent as IDataErrorInfo).Error; }
+            get { return (Parent.Properties as IDataErrorInfo).Error; }
         }
 
         /// <summary>
-        /// Validation comes from Parent; the requery call makes WPF check command CanExecute again
+        /// Validation comes from Parent's Properties; the requery call makes WPF check command CanExecute again
         /// whenever a property is validated.
         /// </summary>
         string IDataErrorInfo.this[string propertyName]
@@ -845,7 +845,7 @@ namespace DbControl.ViewModel
             {
                 string result = null;
 
-                result = (Parent as IDataErrorInfo)[propertyName];
+                result = (Parent.Properties as IDataErrorInfo)[propertyName];
 
                 CommandManager.InvalidateRequerySuggested();
 

@@ -55,9 +55,7 @@ namespace DbControl.ViewModel
                     return;
 
                 _sqlObject.Owner = value;
-                // The notification names "Name", not "Owner", so a view bound to Owner is not told
-                // when it changes.
-                base.OnPropertyChanged("Name");
+                base.OnPropertyChanged("Owner");
             }
         }
 

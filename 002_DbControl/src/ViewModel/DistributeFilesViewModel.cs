@@ -55,6 +55,7 @@ namespace DbControl.ViewModel
 		{
 			if (factoryMod == null) throw new ArgumentNullException("factoryMod");
 			factoryModel = factoryMod;
+			SelectedServers = new ObservableCollection<FIServer>();
 			DisplayName = LangResource.LangResource.FDTab;
             bgw.DoWork += bgw_DoWork;
             bgw.RunWorkerCompleted += bgw_RunWorkerCompleted;

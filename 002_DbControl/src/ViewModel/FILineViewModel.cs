@@ -34,13 +34,13 @@ namespace DbControl.ViewModel
         }
 
         /// <summary>
-        /// This constructor is used for new lines and leaves _factoryTreeViewModel null. Because
-        /// IsNewLine skips the confirmation, editing Name here still reaches Save through that null
-        /// field.
+        /// This constructor is used for new lines. Because IsNewLine skips the confirmation,
+        /// editing Name here saves through the factory tree at once.
         /// </summary>
-        public FILineViewModel(FactoryModel factoryModel)
+        public FILineViewModel(FactoryModel factoryModel, FactoryTreeViewModel factoryTreeViewModel)
         {
             _factoryModel = factoryModel;
+            _factoryTreeViewModel = factoryTreeViewModel;
             IsNewLine = true;
             Line = new FILine();
         }

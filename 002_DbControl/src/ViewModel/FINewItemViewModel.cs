@@ -153,7 +153,7 @@ namespace DbControl.ViewModel
 
         private void GetLineViewModel()
         {
-            Workspace = new FILineViewModel(_factoryModel);
+            Workspace = new FILineViewModel(_factoryModel, _factoryTreeViewModel);
         }
         
         private void GetLocationViewModel()

@@ -329,6 +329,7 @@ namespace DbControl.ViewModel
                         pvm.PropertyChanged += OnViewModelPropertyChanged;
                         AddPropertyChanged(pvm.Children);
                         FirstGeneration.Add(pvm);
+                        (item as FILine).Tasks.Tasks.CollectionChanged += OnCollectionChanged;
                     }
                     if (item is FITask)
                     {

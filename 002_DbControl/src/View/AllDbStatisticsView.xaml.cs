@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace DbControl.View
+{
+    public partial class AllDbStatisticsView : UserControl
+    {
+        public AllDbStatisticsView()
+        {
+            InitializeComponent();
+        }
+    }
+}
