@@ -1,11 +1,12 @@
 -- Creates or updates TimeLimitsRenew and TimeLimitsRenew_TypeAndBench. No placeholders.
 -- Both read the saved settings (DeleteParameters), compute the limits with the matching preview
 -- procedure and make them the current limits in TimeLimitsOfTypes. The preview table is left
--- holding the same rows.
+-- holding the same rows. The _TypeAndBench form is TimeLimitsRenew with @typeAndBench = 1.
 IF OBJECT_ID(N'dbo.TimeLimitsRenew', N'P') IS NULL
     EXEC (N'CREATE PROCEDURE dbo.TimeLimitsRenew AS RETURN 0')
 GO
 ALTER PROCEDURE dbo.TimeLimitsRenew
+    @typeAndBench bit = 0
 AS
 BEGIN
     SET NOCOUNT ON
@@ -18,7 +19,10 @@ BEGIN
     IF @@ROWCOUNT = 0
         RETURN
 
-    EXEC dbo.TimeLimitsPreview @trans = @trans, @months = @months, @main = @main, @prot = @prot, @lim = @lim
+    IF @typeAndBench = 1
+        EXEC dbo.TimeLimitsPreview_TypeAndBench @trans = @trans, @months = @months, @main = @main, @prot = @prot, @lim = @lim
+    ELSE
+        EXEC dbo.TimeLimitsPreview @trans = @trans, @months = @months, @main = @main, @prot = @prot, @lim = @lim
 
     BEGIN TRANSACTION
     DELETE FROM dbo.TimeLimitsOfTypes
@@ -34,25 +38,5 @@ IF OBJECT_ID(N'dbo.TimeLimitsRenew_TypeAndBench', N'P') IS NULL
 GO
 ALTER PROCEDURE dbo.TimeLimitsRenew_TypeAndBench
 AS
-BEGIN
-    SET NOCOUNT ON
-    SET XACT_ABORT ON
-    DECLARE @trans int, @months int, @main int, @prot int, @lim int
-    SELECT TOP 1 @trans = UnitsToKeep, @months = TimeLimitProtocol, @main = CaseMain,
-                 @prot = CaseProtocol, @lim = TimeLimitMain
-    FROM dbo.DeleteParameters
-    ORDER BY Id
-    IF @@ROWCOUNT = 0
-        RETURN
-
-    EXEC dbo.TimeLimitsPreview_TypeAndBench @trans = @trans, @months = @months, @main = @main, @prot = @prot, @lim = @lim
-
-    BEGIN TRANSACTION
-    DELETE FROM dbo.TimeLimitsOfTypes
-    INSERT INTO dbo.TimeLimitsOfTypes (TypeId, BenchId, LimitMain, LimitProtocol, UnitsToDelete)
-    SELECT TypeId, BenchId, LimitMain, LimitProtocol, UnitsToDelete
-    FROM dbo.TimeLimitsOfTypesPreview
-    ORDER BY Id
-    COMMIT TRANSACTION
-END
+    EXEC dbo.TimeLimitsRenew @typeAndBench = 1
 GO
