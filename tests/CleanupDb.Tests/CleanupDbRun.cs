@@ -97,9 +97,8 @@ namespace CleanupDb.Tests
         /// </summary>
         public List<(EventLogEntryType Type, string Message)> Entries()
         {
-            var folder = Path.Combine(EventLogFolder, "Quavoria");
-            if (!Directory.Exists(folder)) return new List<(EventLogEntryType, string)>();
-            return Directory.GetFiles(folder, "*.log")
+            if (!Directory.Exists(EventLogFolder)) return new List<(EventLogEntryType, string)>();
+            return Directory.GetFiles(EventLogFolder, "*.log", SearchOption.AllDirectories)
                 .OrderBy(f => int.Parse(Path.GetFileNameWithoutExtension(f)))
                 .Select(f => File.ReadAllLines(f))
                 .Select(lines => (
