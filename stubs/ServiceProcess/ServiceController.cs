@@ -29,7 +29,7 @@ namespace System.ServiceProcess
 
     public class ServiceController
     {
-        public const string StateDirectoryVariable = "SERVICE_STUB_DIR";
+        private const string StateDirectoryVariable = "SERVICE_STUB_DIR";
         private const string TransitionLogName = "transitions.log";
 
         private static readonly object LogGate = new object();
@@ -44,9 +44,9 @@ namespace System.ServiceProcess
             MachineName = machineName;
         }
 
-        public string ServiceName { get; }
+        private string ServiceName { get; }
 
-        public string MachineName { get; }
+        private string MachineName { get; }
 
         /// <summary>Read from the state file on every access.</summary>
         public ServiceControllerStatus Status => ReadStatus();
