@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using DbControl.DataAccess;
 using DbControl.Model;
 using DbControl.ViewModel;
@@ -68,6 +69,8 @@ namespace DbControl.Tests
         {
             var workspaces = new ObservableCollection<WorkspaceViewModel>();
             var servers = new AllServerViewModel(workspaces, Model());
+            // The ping pass the constructor starts must end before a server is added, or it pings it.
+            Assert.True(SpinWait.SpinUntil(() => servers.StartEnabled, 10000));
             var server = new ServerViewModel(new FIServer("SRV01") { CouldConnect = true }) { IsSelected = true };
             servers.AllServers.Add(server);
             workspaces.Add(new ServerStatisticsViewModel(server));
