@@ -1,4 +1,5 @@
--- Creates the result database when it does not exist yet (server connection, no catalog).
+-- Creates a result database, or the persistence database, when it does not exist yet
+-- (server connection, no catalog).
 -- Placeholders: DbName, DbPath (folder ending in a backslash, or empty for the server default).
 -- The log file's logical name is the database name plus "_Log".
 SET NOCOUNT ON

@@ -9,7 +9,8 @@
 --          3 = protocols that are not among the newest @trans units
 --          4 = protocols older than @months months or not among the newest @trans units
 -- LimitMain and LimitProtocol hold the resulting cut-off times (NULL = nothing to delete) and
--- UnitsToDelete the number of units that a deletion would touch.
+-- UnitsToDelete the number of units that a deletion would touch. The _TypeAndBench form is
+-- TimeLimitsPreview with @typeAndBench = 1.
 IF OBJECT_ID(N'dbo.TimeLimitsPreview', N'P') IS NULL
     EXEC (N'CREATE PROCEDURE dbo.TimeLimitsPreview AS RETURN 0')
 GO
@@ -18,7 +19,8 @@ ALTER PROCEDURE dbo.TimeLimitsPreview
     @months int,
     @main int,
     @prot int,
-    @lim int
+    @lim int,
+    @typeAndBench bit = 0
 AS
 BEGIN
     SET NOCOUNT ON
@@ -29,19 +31,25 @@ BEGIN
         SET @mainLimit = DATEADD(month, -@lim, @now)
     SET @ageLimit = DATEADD(month, -@months, @now)
 
-    -- RankLimit: time of the unit at place @trans (newest first) of the type; the units older
-    -- than it are not among the newest @trans. NULL when the type has fewer units.
+    -- One row per type, or per type and bench (BenchId is NULL unless @typeAndBench = 1).
+    -- RankLimit: time of the unit at place @trans (newest first) of the row's units; the units
+    -- older than it are not among the newest @trans. NULL when there are fewer units.
     CREATE TABLE #limits (
-        TypeId int NOT NULL PRIMARY KEY,
+        TypeId int NOT NULL,
+        BenchId int NULL,
         RankLimit datetime NULL,
         LimitProtocol datetime NULL
     )
-    INSERT INTO #limits (TypeId, RankLimit)
-    SELECT t.[Type], CASE WHEN @trans <= 0 THEN CONVERT(datetime, '99991231', 112) ELSE r.[Time] END
-    FROM (SELECT DISTINCT [Type] FROM dbo.MainData) t
-    LEFT JOIN (SELECT [Type], [Time], ROW_NUMBER() OVER (PARTITION BY [Type] ORDER BY [Time] DESC) AS RowNo
-               FROM dbo.MainData) r
-        ON r.[Type] = t.[Type] AND r.RowNo = @trans
+    ;WITH units AS (
+        SELECT [Type], CASE WHEN @typeAndBench = 1 THEN TestBench END AS BenchId, [Time]
+        FROM dbo.MainData)
+    INSERT INTO #limits (TypeId, BenchId, RankLimit)
+    SELECT t.[Type], t.BenchId, CASE WHEN @trans <= 0 THEN CONVERT(datetime, '99991231', 112) ELSE r.[Time] END
+    FROM (SELECT DISTINCT [Type], BenchId FROM units) t
+    LEFT JOIN (SELECT [Type], BenchId, [Time],
+                      ROW_NUMBER() OVER (PARTITION BY [Type], BenchId ORDER BY [Time] DESC) AS RowNo
+               FROM units) r
+        ON r.[Type] = t.[Type] AND (@typeAndBench = 0 OR r.BenchId = t.BenchId) AND r.RowNo = @trans
 
     UPDATE #limits SET LimitProtocol =
         CASE @prot
@@ -53,14 +61,14 @@ BEGIN
 
     DELETE FROM dbo.TimeLimitsOfTypesPreview
     INSERT INTO dbo.TimeLimitsOfTypesPreview (TypeId, BenchId, LimitMain, LimitProtocol, UnitsToDelete)
-    SELECT l.TypeId, NULL, @mainLimit, l.LimitProtocol,
+    SELECT l.TypeId, l.BenchId, @mainLimit, l.LimitProtocol,
         (SELECT COUNT(*) FROM dbo.MainData m
-         WHERE m.[Type] = l.TypeId
+         WHERE m.[Type] = l.TypeId AND (@typeAndBench = 0 OR m.TestBench = l.BenchId)
            AND (m.[Time] < @mainLimit
                 OR (m.[Time] < l.LimitProtocol
                     AND EXISTS (SELECT * FROM dbo.ProtocolData p WHERE p.FkIdent = m.PkIdent))))
     FROM #limits l
-    ORDER BY l.TypeId
+    ORDER BY l.TypeId, l.BenchId
 
     DROP TABLE #limits
 END
@@ -75,49 +83,6 @@ ALTER PROCEDURE dbo.TimeLimitsPreview_TypeAndBench
     @prot int,
     @lim int
 AS
-BEGIN
-    SET NOCOUNT ON
-    DECLARE @now datetime, @mainLimit datetime, @ageLimit datetime
-    SET @now = GETDATE()
-    SET @mainLimit = NULL
-    IF @main = 1
-        SET @mainLimit = DATEADD(month, -@lim, @now)
-    SET @ageLimit = DATEADD(month, -@months, @now)
-
-    CREATE TABLE #limits (
-        TypeId int NOT NULL,
-        BenchId int NOT NULL,
-        RankLimit datetime NULL,
-        LimitProtocol datetime NULL,
-        PRIMARY KEY (TypeId, BenchId)
-    )
-    INSERT INTO #limits (TypeId, BenchId, RankLimit)
-    SELECT t.[Type], t.TestBench, CASE WHEN @trans <= 0 THEN CONVERT(datetime, '99991231', 112) ELSE r.[Time] END
-    FROM (SELECT DISTINCT [Type], TestBench FROM dbo.MainData) t
-    LEFT JOIN (SELECT [Type], TestBench, [Time],
-                      ROW_NUMBER() OVER (PARTITION BY [Type], TestBench ORDER BY [Time] DESC) AS RowNo
-               FROM dbo.MainData) r
-        ON r.[Type] = t.[Type] AND r.TestBench = t.TestBench AND r.RowNo = @trans
-
-    UPDATE #limits SET LimitProtocol =
-        CASE @prot
-            WHEN 1 THEN @ageLimit
-            WHEN 2 THEN CASE WHEN RankLimit IS NULL THEN NULL WHEN RankLimit < @ageLimit THEN RankLimit ELSE @ageLimit END
-            WHEN 3 THEN RankLimit
-            WHEN 4 THEN CASE WHEN RankLimit > @ageLimit THEN RankLimit ELSE @ageLimit END
-        END
-
-    DELETE FROM dbo.TimeLimitsOfTypesPreview
-    INSERT INTO dbo.TimeLimitsOfTypesPreview (TypeId, BenchId, LimitMain, LimitProtocol, UnitsToDelete)
-    SELECT l.TypeId, l.BenchId, @mainLimit, l.LimitProtocol,
-        (SELECT COUNT(*) FROM dbo.MainData m
-         WHERE m.[Type] = l.TypeId AND m.TestBench = l.BenchId
-           AND (m.[Time] < @mainLimit
-                OR (m.[Time] < l.LimitProtocol
-                    AND EXISTS (SELECT * FROM dbo.ProtocolData p WHERE p.FkIdent = m.PkIdent))))
-    FROM #limits l
-    ORDER BY l.TypeId, l.BenchId
-
-    DROP TABLE #limits
-END
+    EXEC dbo.TimeLimitsPreview @trans = @trans, @months = @months, @main = @main, @prot = @prot,
+        @lim = @lim, @typeAndBench = 1
 GO

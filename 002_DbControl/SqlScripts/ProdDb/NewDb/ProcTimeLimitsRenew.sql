@@ -1,7 +1,7 @@
 -- Creates or updates TimeLimitsRenew and TimeLimitsRenew_TypeAndBench. No placeholders.
--- Both read the saved settings (DeleteParameters), compute the limits with the matching preview
--- procedure and make them the current limits in TimeLimitsOfTypes. The preview table is left
--- holding the same rows. The _TypeAndBench form is TimeLimitsRenew with @typeAndBench = 1.
+-- Both read the saved settings (DeleteParameters), compute the limits with TimeLimitsPreview and
+-- make them the current limits in TimeLimitsOfTypes. The preview table is left holding the same
+-- rows. The _TypeAndBench form is TimeLimitsRenew with @typeAndBench = 1.
 IF OBJECT_ID(N'dbo.TimeLimitsRenew', N'P') IS NULL
     EXEC (N'CREATE PROCEDURE dbo.TimeLimitsRenew AS RETURN 0')
 GO
@@ -19,10 +19,8 @@ BEGIN
     IF @@ROWCOUNT = 0
         RETURN
 
-    IF @typeAndBench = 1
-        EXEC dbo.TimeLimitsPreview_TypeAndBench @trans = @trans, @months = @months, @main = @main, @prot = @prot, @lim = @lim
-    ELSE
-        EXEC dbo.TimeLimitsPreview @trans = @trans, @months = @months, @main = @main, @prot = @prot, @lim = @lim
+    EXEC dbo.TimeLimitsPreview @trans = @trans, @months = @months, @main = @main, @prot = @prot,
+        @lim = @lim, @typeAndBench = @typeAndBench
 
     BEGIN TRANSACTION
     DELETE FROM dbo.TimeLimitsOfTypes
