@@ -68,7 +68,7 @@ namespace CleanupDb.Tests
             File.WriteAllText(Path.Combine(ServiceFolder, machine, service + ".state"), status);
         }
 
-        public int Run(params string[] args)
+        public void Run(params string[] args)
         {
             var exe = Path.Combine(Folder, "CleanupDb.exe");
             var start = new ProcessStartInfo(OnWindows ? exe : "mono", Quote(OnWindows ? args : new[] { exe }.Concat(args)))
@@ -85,7 +85,6 @@ namespace CleanupDb.Tests
                     process.Kill();
                     throw new TimeoutException("CleanupDb did not finish");
                 }
-                return process.ExitCode;
             }
         }
 
