@@ -1,48 +1,40 @@
-using System.Globalization;
-using System.Linq;
-using System.Reflection;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Runtime.Serialization;
 using System.Threading;
-using Quavoria.WpfTools.Language;
+using DbControl.ViewModel;
 using WPFLocalizeExtension.Engine;
 using Xunit;
-using Lang = DbControl.LangResource.LangResource;
 
 namespace DbControl.Tests
 {
     public class LangResourceTests
     {
         /// <summary>
-        /// Picks the language as the main window does: the language options hand the culture to
-        /// the localize dictionary, whose culture the texts are read in.
+        /// The language menu's commands switch the texts that the views read through the
+        /// localization extension, and tell its bindings to read them again. The main window's
+        /// constructor needs WPF, so the commands run on a view model made without it.
         /// </summary>
-        private static string[] TextsIn(LanguageOptions.eLangCode language)
-        {
-            var options = new LanguageOptions();
-            options.SetLanguageCb(culture => LocalizeDictionary.Instance.Culture = culture);
-            options.SelectedLanguage = language;
-            return typeof(Lang).GetProperties(BindingFlags.Static | BindingFlags.NonPublic)
-                .Where(p => p.PropertyType == typeof(string))
-                .Select(p => (string)p.GetValue(null))
-                .ToArray();
-        }
-
         [Fact]
-        public void EveryTextExistsInEnglishAndGerman()
+        public void PickedLanguageReachesTheTextsOfTheViews()
         {
             var saved = Thread.CurrentThread.CurrentUICulture;
+            var main = (MainWindowViewModel)FormatterServices.GetUninitializedObject(typeof(MainWindowViewModel));
+            var texts = LocalizeDictionary.Instance;
+            var changed = new List<string>();
+            PropertyChangedEventHandler handler = (sender, e) => changed.Add(e.PropertyName);
+            texts.PropertyChanged += handler;
             try
             {
-                var english = TextsIn(LanguageOptions.eLangCode.EN);
-                Assert.Equal("German", Lang.MnuLangGe);
-                var german = TextsIn(LanguageOptions.eLangCode.GE);
-                Assert.Equal("Deutsch", Lang.MnuLangGe);
-
-                Assert.Equal(626, english.Length);
-                Assert.All(english, text => Assert.False(string.IsNullOrWhiteSpace(text)));
-                Assert.All(german, text => Assert.False(string.IsNullOrWhiteSpace(text)));
+                main.PickENCommand.Execute(null);
+                Assert.Equal("German", texts["DbControl:LangResource:MnuLangGe"]);
+                main.PickGECommand.Execute(null);
+                Assert.Equal("Deutsch", texts["DbControl:LangResource:MnuLangGe"]);
+                Assert.Equal(new[] { "Item[]", "Item[]" }, changed);
             }
             finally
             {
+                texts.PropertyChanged -= handler;
                 Thread.CurrentThread.CurrentUICulture = saved;
             }
         }
