@@ -36,6 +36,8 @@ namespace CleanupDb.Tests
                 run.Run("Line1");
 
                 Assert.Equal(new[] { ("Line1_Results", Script) }, run.Batches());
+                // 0 makes DeleteData take the units to delete from the saved deletion settings.
+                Assert.Contains("EXEC dbo.DeleteData @del = 0;", Script);
                 Assert.Equal(new[] { Stopped, Restarted }, run.Transitions());
                 Assert.Equal(new[]
                 {

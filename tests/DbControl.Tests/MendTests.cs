@@ -65,6 +65,19 @@ namespace DbControl.Tests
         }
 
         [Fact]
+        public void FirstArchiveEntryCanBeCreatedOnceALocationIsLoaded()
+        {
+            var tasks = new AllTaskObjectsViewModel(new TaskObjectRepository(), Model());
+            Assert.False(tasks.CreateArchiveTaskCommand.CanExecute(null));
+
+            tasks.ManageFilesSettings = new ManageFilesModel(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml"));
+            Assert.True(tasks.CreateArchiveTaskCommand.CanExecute(null));
+            tasks.CreateArchiveTaskCommand.Execute(null);
+
+            Assert.True(Assert.Single(tasks.ArchiveTasks).IsNewTask);
+        }
+
+        [Fact]
         public void OpenStatisticsTabOfAServerIsNotOpenedAgain()
         {
             var workspaces = new ObservableCollection<WorkspaceViewModel>();

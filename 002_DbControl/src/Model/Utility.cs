@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Linq;
 using System.Management;
 using System.Diagnostics;
@@ -68,6 +69,19 @@ namespace DbControl.Model
                 // failures still reach the caller.
                 throw ex;
             }
+        }
+
+        /// <summary>
+        /// Takes the items picked in a list into a view model's selection, which Select all fills
+        /// and Clear empties: removed items leave it, added ones join it once.
+        /// </summary>
+        public static void UpdateSelection(IList selection, IList removedItems, IList addedItems)
+        {
+            foreach (object item in removedItems)
+                selection.Remove(item);
+            foreach (object item in addedItems)
+                if (!selection.Contains(item))
+                    selection.Add(item);
         }
 
         //Check if Event Source Exist

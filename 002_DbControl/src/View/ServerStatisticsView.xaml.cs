@@ -1,4 +1,6 @@
+using System.Windows;
 using System.Windows.Controls;
+using DbControl.ViewModel;
 
 namespace DbControl.View
 {
@@ -7,6 +9,11 @@ namespace DbControl.View
         public ServerStatisticsView()
         {
             InitializeComponent();
+        }
+
+        private void ExportButton_Click(object sender, RoutedEventArgs e)
+        {
+            ((ServerStatisticsViewModel)DataContext).ExportToPDF();
         }
     }
 }

@@ -272,7 +272,7 @@ namespace DbControl.ViewModel
             {
                 if (_createArchiveTaskCommand == null)
                 {
-                    _createArchiveTaskCommand = new RelayCommand(param => CreateArchiveTask(),param=>IsEnabled);
+                    _createArchiveTaskCommand = new RelayCommand(param => CreateArchiveTask(),param=>ManageFilesSettings != null);
                 }
                 return _createArchiveTaskCommand;
             }
@@ -708,8 +708,7 @@ namespace DbControl.ViewModel
          }
         }
         /// <summary>
-        /// Enables create and delete only when the archive list has entries, so creating the first
-        /// entry needs a loaded location.
+        /// Enables delete only when the archive list has entries; create needs a loaded location.
         /// </summary>
         private bool IsEnabled
         {

@@ -512,6 +512,7 @@ namespace DbControl.ViewModel
                             ts.RootFolder.RegisterTaskDefinition(Name, td, TaskCreation.Update, User, Password, TaskLogonType.Password);
 
                             _taskObjectRepository.ReplaceTask(oldTask);
+                            TaskObject = oldTask;
                             _factoryModel.EditScheduledTask(Line.Name, Name, TaskType, Location);
                             _factoryModel.SaveToXML();
                             UiMessage.Display(LangResource.LangResource.STaskMsgTaskEditSuccess, "", UiMessage.eType.Info);
