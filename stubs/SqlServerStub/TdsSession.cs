@@ -16,7 +16,6 @@ namespace SqlServerStub
         // Packet types (MS-TDS 2.2.3.1.1).
         private const byte SqlBatchPacket = 0x01;
         private const byte TabularResultPacket = 0x04;
-        private const byte AttentionPacket = 0x06;
         private const byte Login7Packet = 0x10;
         private const byte PreLoginPacket = 0x12;
 
@@ -72,10 +71,6 @@ namespace SqlServerStub
                             break;
                         case SqlBatchPacket when loggedIn:
                             HandleBatch(message);
-                            break;
-                        case AttentionPacket:
-                            // Nothing runs asynchronously here, so just acknowledge the cancel.
-                            SendMessage(new TokenWriter().Done(TokenWriter.DoneAttention).ToArray());
                             break;
                         default:
                             if (!loggedIn) return;

@@ -11,7 +11,6 @@ namespace SqlServerStub
     {
         // DONE status bits (MS-TDS 2.2.7.6).
         public const ushort DoneErrorStatus = 0x0002;
-        public const ushort DoneAttention = 0x0020;
 
         private readonly MemoryStream buffer = new MemoryStream();
 

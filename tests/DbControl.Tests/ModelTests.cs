@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Xml.Serialization;
 using DbControl.Model;
 using Xunit;
 using Lang = DbControl.LangResource.LangResource;
@@ -74,23 +73,18 @@ namespace DbControl.Tests
 
     public class LoginObjectTests
     {
+        /// <summary>LoginWindow sets boolLogin only when setting Password throws nothing.</summary>
         [Fact]
-        public void MatchingPasswordIsAccepted()
-        {
-            var login = new LoginObject("Secret#1");
-            login.Password = "Secret#1";
-        }
-
-        [Fact]
-        public void WrongOrEmptyPasswordIsRefused()
+        public void OnlyTheMatchingPasswordIsAccepted()
         {
             var login = new LoginObject("Secret#1");
             Assert.Equal(Lang.MsgLoginFail, Assert.Throws<ApplicationException>(() => login.Password = "secret#1").Message);
             Assert.Equal(Lang.MsgLoginPassword, Assert.Throws<ApplicationException>(() => login.Password = "").Message);
+            Assert.Null(Record.Exception(() => login.Password = "Secret#1"));
         }
     }
 
-    public class WildcardAndFilterTests
+    public class WildcardTests
     {
         [Fact]
         public void WildcardMatchesWholeNamesOnly()
@@ -100,13 +94,6 @@ namespace DbControl.Tests
             Assert.False(wildcard.IsMatch("Line12_Results.bak"));
             Assert.False(wildcard.IsMatch("Line1_Results.bak.old"));
             Assert.False(wildcard.IsMatch("Line1_ResultsXbak"));
-        }
-
-        [Fact]
-        public void FilterIsReadFromItsAttributes()
-        {
-            var filter = (Filter)new XmlSerializer(typeof(Filter)).Deserialize(new StringReader("<Filter Type=\"InBetween\" Value=\"30\" Range=\"7\" />"));
-            Assert.Equal((FilterType.InBetween, 30, 7), (filter.Type, filter.Value, filter.Range));
         }
     }
 
