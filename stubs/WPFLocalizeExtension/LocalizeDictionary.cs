@@ -2,7 +2,6 @@
 // calls. A key "Assembly:Dictionary:Key" is read from that assembly's resource named Dictionary
 // in Culture; setting the culture switches the UI culture and tells the bindings of every
 // Loc extension to read their texts again.
-using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
@@ -40,8 +39,7 @@ namespace WPFLocalizeExtension.Engine
                 string dictionary = parts[0] + ":" + parts[1];
                 if (!resourceManagers.TryGetValue(dictionary, out ResourceManager resourceManager))
                 {
-                    Assembly assembly = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == parts[0])
-                        ?? Assembly.Load(parts[0]);
+                    Assembly assembly = Assembly.Load(parts[0]);
                     string resource = assembly.GetManifestResourceNames().First(n => n.EndsWith("." + parts[1] + ".resources"));
                     resourceManager = new ResourceManager(resource.Substring(0, resource.Length - ".resources".Length), assembly);
                     resourceManagers[dictionary] = resourceManager;
