@@ -82,13 +82,13 @@ namespace DbControl.Model
                 string diskQuery = "Select * from Win32_LogicalDisk";
                 //Creates the query with the ToRetrieve + Query where it should retrieve.
                 SelectQuery discos = new SelectQuery(diskQuery);
-                ManagementObjectSearcher pesquisa = new ManagementObjectSearcher(scope, discos);
-                ManagementObjectCollection resultados = pesquisa.Get();
+                using ManagementObjectSearcher pesquisa = new ManagementObjectSearcher(scope, discos);
+                using ManagementObjectCollection resultados = pesquisa.Get();
                 this.Disks.Clear();
                 foreach (ManagementObject r in resultados)
                 {
-                    //Pick the fix and networked disks.
-                    if ((uint)r["DriveType"] == 3 | (uint)r["DriveType"] == 4)
+                    //Pick the fix and networked disks; a disconnected one has no size.
+                    if ((uint)r["DriveType"] == 3 | (uint)r["DriveType"] == 4 && r["Size"] != null && r["FreeSpace"] != null)
                     { 
                         // WMI reports Size and FreeSpace as unsigned 64-bit, which is why the
                         // casts go to UInt64.
@@ -96,6 +96,7 @@ namespace DbControl.Model
                         Disks.Add(disk);
                         
                     }
+                    r.Dispose();
                 }
 
             }

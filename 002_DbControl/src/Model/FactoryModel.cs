@@ -357,7 +357,7 @@ namespace DbControl.Model
 
 
                 //If the ResultDB.Server is not null, not empty and not found in the serverList.
-                if (line.ResultDb.SqlServer != null && !String.IsNullOrEmpty(line.ResultDb.SqlServer.Location.Name)
+                if (line.ResultDb.SqlServer != null && line.ResultDb.SqlServer.Location != null && !String.IsNullOrEmpty(line.ResultDb.SqlServer.Location.Name)
                     && !Server.Any(n => n.Name == line.ResultDb.SqlServer.Location.Name))
                     Server.Add(line.ResultDb.SqlServer.Location);
 
@@ -389,7 +389,7 @@ namespace DbControl.Model
 
 
                 //If the ResultDB.Server is not null, not empty and found in the serverList.
-                if (line.ResultDb.SqlServer != null && !String.IsNullOrEmpty(line.ResultDb.SqlServer.Location.Name)
+                if (line.ResultDb.SqlServer != null && line.ResultDb.SqlServer.Location != null && !String.IsNullOrEmpty(line.ResultDb.SqlServer.Location.Name)
                     && Server.Any(n => n.Name == line.ResultDb.SqlServer.Location.Name))
                     line.ResultDb.SqlServer.Location = Server.Where(n => n.Name == line.ResultDb.SqlServer.Location.Name).Single();
 

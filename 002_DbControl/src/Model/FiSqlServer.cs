@@ -38,8 +38,9 @@ namespace DbControl.Model
             get
             {
                 // An empty or "default" instance name yields just the host, e.g. "srv01";
-                // otherwise "srv01\SQL1". Location must not be null here. The stored dataSource
+                // otherwise "srv01\SQL1"; without a Location there is none. The stored dataSource
                 // field is never read.
+                if (Location == null) return null;
                 if (string.IsNullOrEmpty(Name) | Name == "default") return Location.Name;
                 else return (Location.Name + "\\" + Name);
             }

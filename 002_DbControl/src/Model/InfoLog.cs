@@ -277,7 +277,7 @@ namespace DbControl.Model
 
                         // A corrupt file yields a fresh default object; the bad file is left
                         // untouched until the next save overwrites it.
-                        return DefaultInstance();
+                        return DefaultInstance(filename);
                     }
                 }
             }
@@ -294,7 +294,7 @@ namespace DbControl.Model
                 string text = filename + " " + LangResource.LangResource.ObjDeSerFileFail + LangResource.LangResource.AppMsgDetails;
                 UiMessage.Display(text, e.Message, UiMessage.eType.Error);
 
-                return DefaultInstance();
+                return DefaultInstance(filename);
             }
         }
 
@@ -312,12 +312,13 @@ namespace DbControl.Model
         }
 
         /// <summary>
-        /// Fallback object is not given an InstancePath, so saving it goes to the type-named
-        /// default file unless T's constructor sets one.
+        /// Fallback object keeps the path it was looked up under, so saving it replaces the file
+        /// that could not be read.
         /// </summary>
-        private static T DefaultInstance()
+        private static T DefaultInstance(string path)
         {
             T newItem = new T();
+            newItem.InstancePath = path;
             return newItem;
         }
     }

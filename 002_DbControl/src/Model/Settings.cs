@@ -97,8 +97,8 @@ namespace DbControl.Model
             DiskThresholds = new ObservableCollection<DiskThreshold>();
             DeleteSettingsItems = new ObservableCollection<DeleteSettingsItem>();
             // Runs before XmlSerializer fills the object, so loaded values replace these defaults;
-            // the two disk entries are replaced only if the serializer clears the list before
-            // adding.
+            // the serializer adds the saved disk entries after the two defaults, which
+            // RestoreFromXML then drops.
             GetDefaultSettings();
         }
 
@@ -116,7 +116,14 @@ namespace DbControl.Model
         /// <returns></returns>
         public DbControlSettings RestoreFromXML()
         {
-            return ObjectSerializer<DbControlSettings>.Deserialize(this);
+            DbControlSettings settings = ObjectSerializer<DbControlSettings>.Deserialize(this);
+            // A file with disk thresholds of its own replaces the constructor's two defaults.
+            if (settings.DiskThresholds.Count > 2)
+            {
+                settings.DiskThresholds.RemoveAt(0);
+                settings.DiskThresholds.RemoveAt(0);
+            }
+            return settings;
         }
 
         //set default settings

@@ -125,7 +125,7 @@ namespace DbControl.Model
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return DateTime.Parse(value.ToString());
+            return DateTime.Parse(value.ToString(), culture);
         }
     }
 

@@ -41,23 +41,24 @@ namespace DbControl.Model
                 SelectQuery seqry = new SelectQuery(strQuery);
 
                 //Creates ManagementObjectSearcher with ms(Scope) and seqry(Query)
-                ManagementObjectSearcher mosrch = new ManagementObjectSearcher(ms, seqry);
+                using ManagementObjectSearcher mosrch = new ManagementObjectSearcher(ms, seqry);
 
                 //Gets Result into ManagementObjectCollection
-                ManagementObjectCollection mocoll = mosrch.Get();
+                using ManagementObjectCollection mocoll = mosrch.Get();
 
                 //Iterates ManagementObjectCollection and fill the value into FIDisk result
                 foreach (ManagementObject item in mocoll)
                 {
-                    // DriveType 3 is a local disk and 4 a network drive. Any other drive type
-                    // leaves the empty FIDisk, so the caller gets the same result as for a drive
-                    // that was not found.
-                    if ((uint)item["DriveType"] == (uint)3 || (uint)item["DriveType"] == (uint)4)
+                    // DriveType 3 is a local disk and 4 a network drive. Any other drive type, or a
+                    // disconnected one without a size, leaves the empty FIDisk, so the caller gets
+                    // the same result as for a drive that was not found.
+                    if (((uint)item["DriveType"] == (uint)3 || (uint)item["DriveType"] == (uint)4) && item["Size"] != null && item["FreeSpace"] != null)
                     {
                         // WMI returns Size and FreeSpace as UInt64 boxed in an object, so the cast
                         // has to be exactly UInt64.
                         FidiskObj = new FIDisk(item["Name"].ToString(), (UInt64)item["Size"], (UInt64)item["FreeSpace"]);
                     }
+                    item.Dispose();
                 }
 
                 //Returns result

@@ -331,9 +331,9 @@ namespace DbControl.ViewModel {
                     BoolProt = value.DeleteProtocol;
 
                     // BoolProt already selected case 2 when the login succeeded. This switch then
-                    // picks the template's case and clears the others. A CaseProtocol outside 1 to
-                    // 4 leaves that default in place.
-                    if (value.DeleteProtocol) {
+                    // picks the template's case and clears the others; after a failed login it is
+                    // skipped. A CaseProtocol outside 1 to 4 leaves that default in place.
+                    if (BoolProt) {
                         switch (value.CaseProtocol) {
                             case 1:
                                 BoolCase1 = true; CaseProtocol = 1; break;
@@ -812,18 +812,22 @@ namespace DbControl.ViewModel {
                     case 1:
                         boolProt = true;
                         boolCase1 = true;
+                        boolCase2 = false; boolCase3 = false; boolCase4 = false;
                         break;
                     case 2:
                         boolProt = true;
                         boolCase2 = true;
+                        boolCase1 = false; boolCase3 = false; boolCase4 = false;
                         break;
                     case 3:
                         boolProt = true;
                         boolCase3 = true;
+                        boolCase1 = false; boolCase2 = false; boolCase4 = false;
                         break;
                     case 4:
                         boolProt = true;
                         boolCase4 = true;
+                        boolCase1 = false; boolCase2 = false; boolCase3 = false;
                         break;
                 }
 
@@ -897,7 +901,8 @@ namespace DbControl.ViewModel {
 
         /// <summary>
         /// The command manager calls this repeatedly, and each call queries the database for the
-        /// table. Save is allowed only when the table exists and dsObject reports itself valid.
+        /// table. Save is allowed only when the table exists, a row of it was loaded and dsObject
+        /// reports itself valid.
         /// </summary>
         private Boolean CanSave() {
 
@@ -908,7 +913,7 @@ namespace DbControl.ViewModel {
                 boolTable = SqlDbObjectsAccess.DatabaseTableExists(SqlConBuilder, "DeleteParameters");
 
             if (_dsObject != null) {
-                if (boolTable) boolValid = _dsObject.IsValid;
+                if (boolTable && tblParameters != null && tblParameters.Rows.Count != 0) boolValid = _dsObject.IsValid;
                 else boolValid = false;
             }
 

@@ -101,14 +101,15 @@ namespace DbControl.ViewModel
 
                 var queryString = "Select * from Win32_LogicalDisk";
                 var query = new SelectQuery(queryString);
-                var mosDisk = new ManagementObjectSearcher(mScope, query);
-                var mocDisk = mosDisk.Get();
+                using var mosDisk = new ManagementObjectSearcher(mScope, query);
+                using var mocDisk = mosDisk.Get();
 
                 foreach (var o in mocDisk)
                 {
-                    var mo = (ManagementObject)o;
-                    // Keeps only WMI DriveType 3 (local disk) and 4 (network drive).
-                    if ((UInt32)mo["DriveType"] == (UInt32)3 | (UInt32)mo["DriveType"] == (UInt32)4)
+                    using var mo = (ManagementObject)o;
+                    // Keeps only WMI DriveType 3 (local disk) and 4 (network drive); a disconnected
+                    // drive reports no size and is skipped.
+                    if ((UInt32)mo["DriveType"] == (UInt32)3 | (UInt32)mo["DriveType"] == (UInt32)4 && mo["Size"] != null && mo["FreeSpace"] != null)
                     {
                         // Disks are keyed by drive letter: "C:" becomes "C". An existing entry is
                         // updated in place, so repeated loads do not add duplicates.
