@@ -229,7 +229,10 @@ namespace DbControl.ViewModel
 
         public void LoadSingleDb(DbObject dbObject)
         {
-            // Uses the same worker as LoadAllDb, so calling this while a load is running throws.
+            // Uses the same worker as LoadAllDb, which would throw if started while a load is
+            // running; a running full load walks the repository to its end, new entry included.
+            if (bgw.IsBusy)
+                return;
             bgwOperation = "LoadSingleDb";
             bgw.RunWorkerAsync(dbObject);
             StartEnabled = !bgw.IsBusy;
@@ -388,11 +391,11 @@ namespace DbControl.ViewModel
             {
                 // Resetting here means the next LoadAllDb walks the repository from the start.
                 bgw_loopIndex = 0;
-                // Start and cancel are only re-enabled on success. After an error or a cancel they
-                // keep their busy state.
-                CancelEnabled = bgw.IsBusy;
-                StartEnabled = !bgw.IsBusy;
             }
+            // Start and cancel follow the worker, which stays busy only when a full load was
+            // restarted above.
+            CancelEnabled = bgw.IsBusy;
+            StartEnabled = !bgw.IsBusy;
             
         }
 

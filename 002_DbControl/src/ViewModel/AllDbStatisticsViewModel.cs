@@ -37,6 +37,11 @@ namespace DbControl.ViewModel
         /// </summary>
         private int bgw_loopIndex = 0;
 
+        /// <summary>
+        /// databases of the running load, handed to the worker again when it restarts after an error
+        /// </summary>
+        private List<DbObjectViewModel> bgw_Databases;
+
         #endregion
 
          #region Member & properties
@@ -168,9 +173,8 @@ namespace DbControl.ViewModel
                 if (value == updateInterval) return;
                 updateInterval = value;
                 // The timer is created in the constructor, so a new interval takes effect at once,
-                // even while running; zero here gives a zero-length interval, and only StartTimer
-                // refuses zero.
-                if (dispatcherTimer != null) dispatcherTimer.Interval = new TimeSpan(0, updateInterval, 0);
+                // even while running; zero is not applied, as StartTimer refuses it too.
+                if (dispatcherTimer != null && updateInterval != 0) dispatcherTimer.Interval = new TimeSpan(0, updateInterval, 0);
                 OnPropertyChanged("UpdateInterval");
             }
         }
@@ -438,6 +442,7 @@ namespace DbControl.ViewModel
             if (DatabasesToUpdate.Count != 0)
             {
                 bgw_Operation = "Load";
+                bgw_Databases = DatabasesToUpdate;
                 bgw.RunWorkerAsync(DatabasesToUpdate);
 
                 // Read right after RunWorkerAsync, IsBusy is true, so Start is disabled and Cancel
@@ -506,8 +511,9 @@ namespace DbControl.ViewModel
 
         protected override void OnDispose() 
         {
-            // Each statistics entry is disposed before the list is cleared, so nothing owned by
-            // them outlives this workspace.
+            // The timer is stopped and each statistics entry is disposed before the list is
+            // cleared, so nothing owned by them outlives this workspace.
+            dispatcherTimer.Stop();
             foreach (DbStatisticsViewModel dsvm in AllDbObjectsProperties) dsvm.Dispose();
             AllDbObjectsProperties.Clear();
         }
@@ -527,10 +533,9 @@ namespace DbControl.ViewModel
             if (e.Error != null)
             {
                 UiMessage.Display(LangResource.LangResource.AllDbMsgError + LangResource.LangResource.AppMsgDetails, e.Error.Message, UiMessage.eType.Error);
-                // After an error the worker is restarted with no argument; LoadStatistics then
-                // skips the null argument, so this run does no loading and bgw_loopIndex stays
-                // where the failed run stopped.
-                bgw.RunWorkerAsync();
+                // After an error the worker is restarted with the same databases; LoadStatistics
+                // then continues at bgw_loopIndex, after the database that threw.
+                bgw.RunWorkerAsync(bgw_Databases);
             }
             else
                 if (e.Cancelled) UiMessage.Display(LangResource.LangResource.AllDbMsgCancel, "", UiMessage.eType.Info);
@@ -566,6 +571,9 @@ namespace DbControl.ViewModel
             if (e.Argument != null)
             {
                 List<DbObjectViewModel> databases = e.Argument as List<DbObjectViewModel>;
+                // Entries shown before this load; the adds below are posted to the UI thread while
+                // the loop runs, so the bound collection itself is not enumerated here.
+                List<DbStatisticsViewModel> shownStatistics = AllDbObjectsProperties.ToList();
 
                 // Starts at bgw_loopIndex, which counts databases already handled, so a run
                 // continues after the last processed one; it is incremented before the work, so a
@@ -582,7 +590,7 @@ namespace DbControl.ViewModel
                         {
                             // Single throws if no entry or more than one matches name and line;
                             // the flag set in UpdateAllStatistics assumes exactly one exists.
-                            DbStatisticsViewModel DbStatVM = AllDbObjectsProperties.Where(c => (c.DbName == newVM.DbName) & (c.Line == newVM.Line)).Single();
+                            DbStatisticsViewModel DbStatVM = shownStatistics.Where(c => (c.DbName == newVM.DbName) & (c.Line == newVM.Line)).Single();
                             DbStatVM.ExtractStatistics(true);
                         }
                         else

@@ -175,13 +175,13 @@ namespace DbControl.ViewModel
             // continues from the stored index.
             for (int i = bgw_loopIndex; i < ServerList.Count; i++)
             {
+                // The index is advanced before LoadDriveInfo and counts every server, so it
+                // follows the list position; servers that could not connect are skipped without
+                // loading.
+                bgw_loopIndex++;
                 if (ServerList[i].CouldConnect)
                 {
                     ServerViewModel svm = ServerList[i];
-                    // The index is advanced before LoadDriveInfo. It counts only servers that
-                    // could connect, and servers that could not connect are skipped without
-                    // loading.
-                    bgw_loopIndex++;
                     svm.LoadDriveInfo();
                 }
             }
@@ -267,17 +267,22 @@ namespace DbControl.ViewModel
             // Clear barseries if there are any.
             if (this.Plot.Series.Count != 0)
                 this.Plot.Series.Clear();
+            // The warnings and the drive labels are built anew with the bars below.
+            this.Plot.Annotations.Clear();
+            CategoryAxis categoryAxis = Plot.Axes.Where(a => a.Position == AxisPosition.Left).Single() as CategoryAxis;
+            categoryAxis.Labels.Clear();
 
-            // ser is the category row index, so it must count drives in the same order
-            // PlotColumnModel used to add the axis labels. With drives "C" and "D" on one server,
-            // "D" is row 0 and "C" is row 1.
+            // ser is the category row index, so it counts drives in the order the axis labels
+            // are added below. With drives "C" and "D" on one server, "D" is row 0 and "C" is
+            // row 1.
             int ser = 0; // Used for checking which category is being worked on for the barseries
             foreach (ServerViewModel svm in ServerList)
             {
-                // This ordering has to match the one in PlotColumnModel, or bars and warnings land
-                // on another drive's label.
+                // Each drive's label is added with its bars, so bars and warnings land on that
+                // drive's label.
                 foreach (FIDisk fid in svm.Disks.OrderByDescending(n => n.Name)) // DRIVES
                 {
+                    categoryAxis.Labels.Add(svm.Name + " - " + fid.Name);
                     // Create new barseries for each drive and and fill it with values
                     BarSeries fidSeries = new BarSeries();
                     fidSeries.IsStacked = true;
@@ -307,6 +312,7 @@ namespace DbControl.ViewModel
                     ser++;
                 }
             }
+            this.Plot.InvalidatePlot(true);
         }
 
         private void PlotColumnModel()

@@ -63,6 +63,7 @@ namespace DbControl.ViewModel
             else
                 statThreshold.Id = 0;
             AllThresholds.Add(statThreshold);
+            BoolExist = true;
         }
 
         private void Save()
@@ -95,6 +96,7 @@ namespace DbControl.ViewModel
                     // as a failed removal, so nothing is removed.
                     StatThresholdViewModel statThreshold = AllThresholds.Where(s => s.IsSelected == true).Single();
                     AllThresholds.Remove(statThreshold);
+                    BoolExist = AllThresholds.Count != 0;
                     // The entry is removed from the settings and saved at once, unlike edits,
                     // which wait for Save.
                     App.Settings.Thresholds.Remove(statThreshold.CTObject);

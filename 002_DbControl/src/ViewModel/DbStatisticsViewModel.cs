@@ -407,15 +407,14 @@ namespace DbControl.ViewModel
             sqlCmd = new SqlCommand { Connection = sqlCon };
 
             string statsCommand = "";
-            // SQL Server 2005 has no date type, so days are grouped by a mm-dd-yyyy string
+            // SQL Server 2005 has no date type, so days are grouped by a yyyymmdd string
             // instead.
             if (SqlDbObjectsAccess.SqlServerVersion(Parent.SqlConStringBuilder) == 2005)
             {
-                // Because these day keys are strings, the range test compares text; within one
-                // year the month comes first, so the order matches the calendar only as long as
-                // the range stays inside that year.
-                statsCommand = @"SELECT (SELECT AVG(daycount) FROM (SELECT Count(Time) as daycount, CONVERT(VARCHAR(10), MainData.Time, 110) as date FROM MainData GROUP BY CONVERT(VARCHAR(10), MainData.Time, 110)) as daycount WHERE daycount.date >= CONVERT(VARCHAR(10), @MeasureFrom, 110) AND daycount.date <= CONVERT(VARCHAR(10), @MeasureTil, 110)) as meanFrequency,
-                                (SELECT STDEV(daycount) FROM (SELECT Count(Time) as daycount, CONVERT(VARCHAR(10), MainData.Time, 110) as date FROM MainData GROUP BY CONVERT(VARCHAR(10), MainData.Time, 110)) as daycount WHERE daycount.date >= CONVERT(VARCHAR(10), @MeasureFrom, 110) AND daycount.date <= CONVERT(VARCHAR(10), @MeasureTil, 110)) as stdFrequency,
+                // Because these day keys are strings, the range test compares text; the year
+                // comes first, so the order matches the calendar across years.
+                statsCommand = @"SELECT (SELECT AVG(daycount) FROM (SELECT Count(Time) as daycount, CONVERT(VARCHAR(10), MainData.Time, 112) as date FROM MainData GROUP BY CONVERT(VARCHAR(10), MainData.Time, 112)) as daycount WHERE daycount.date >= CONVERT(VARCHAR(10), @MeasureFrom, 112) AND daycount.date <= CONVERT(VARCHAR(10), @MeasureTil, 112)) as meanFrequency,
+                                (SELECT STDEV(daycount) FROM (SELECT Count(Time) as daycount, CONVERT(VARCHAR(10), MainData.Time, 112) as date FROM MainData GROUP BY CONVERT(VARCHAR(10), MainData.Time, 112)) as daycount WHERE daycount.date >= CONVERT(VARCHAR(10), @MeasureFrom, 112) AND daycount.date <= CONVERT(VARCHAR(10), @MeasureTil, 112)) as stdFrequency,
                                 (SELECT MAX([Time]) AS LastEntry FROM [dbo].[MainData]) as LastEntry, 
                                 (SELECT Count([PkIdent]) AS nUnits FROM [dbo].[MainData]) as nUnits";
             }
@@ -552,8 +551,8 @@ namespace DbControl.ViewModel
 								  (FILEPROPERTY((SELECT name FROM sys.database_files WHERE file_id = 3), 'SpaceUsed') / 131072.) as DataSpaceUsed, 
                                   (SELECT size / 131072. as LogSize FROM sys.database_files WHERE type_desc = 'LOG') as LogSize,
                                    CASE 
-                                   WHEN (PATINDEX ('%Express%', CAST(SERVERPROPERTY ('edition') as varchar)) = 1) AND (SERVERPROPERTY('ProductVersion') >= '10.5') THEN 10.0
-                                   WHEN (PATINDEX ('%Express%', CAST(SERVERPROPERTY ('edition') as varchar)) = 1) AND (SERVERPROPERTY('ProductVersion') < '10.5') THEN 4.0 
+                                   WHEN (PATINDEX ('%Express%', CAST(SERVERPROPERTY ('edition') as varchar)) = 1) AND (CAST(PARSENAME(CAST(SERVERPROPERTY('ProductVersion') as varchar), 4) + '.' + PARSENAME(CAST(SERVERPROPERTY('ProductVersion') as varchar), 3) as decimal(4,2)) >= 10.5) THEN 10.0
+                                   WHEN (PATINDEX ('%Express%', CAST(SERVERPROPERTY ('edition') as varchar)) = 1) AND (CAST(PARSENAME(CAST(SERVERPROPERTY('ProductVersion') as varchar), 4) + '.' + PARSENAME(CAST(SERVERPROPERTY('ProductVersion') as varchar), 3) as decimal(4,2)) < 10.5) THEN 4.0 
                                    ELSE 0.
                                    END As MaxSize,
                                    (SELECT physical_name FROM sys.database_files WHERE file_id = 1) as FilePath,
@@ -568,8 +567,8 @@ namespace DbControl.ViewModel
                                   (FILEPROPERTY((SELECT name FROM sys.database_files WHERE type_desc = 'ROWS'), 'SpaceUsed') / 131072.) as DataSpaceUsed, 
                                   (SELECT size / 131072. as LogSize FROM sys.database_files WHERE type_desc = 'LOG') as LogSize,
                                    CASE 
-                                   WHEN (PATINDEX ('%Express%', CAST(SERVERPROPERTY ('edition') as varchar)) = 1) AND (SERVERPROPERTY('ProductVersion') >= '10.5') THEN 10.0
-                                   WHEN (PATINDEX ('%Express%', CAST(SERVERPROPERTY ('edition') as varchar)) = 1) AND (SERVERPROPERTY('ProductVersion') < '10.5') THEN 4.0 
+                                   WHEN (PATINDEX ('%Express%', CAST(SERVERPROPERTY ('edition') as varchar)) = 1) AND (CAST(PARSENAME(CAST(SERVERPROPERTY('ProductVersion') as varchar), 4) + '.' + PARSENAME(CAST(SERVERPROPERTY('ProductVersion') as varchar), 3) as decimal(4,2)) >= 10.5) THEN 10.0
+                                   WHEN (PATINDEX ('%Express%', CAST(SERVERPROPERTY ('edition') as varchar)) = 1) AND (CAST(PARSENAME(CAST(SERVERPROPERTY('ProductVersion') as varchar), 4) + '.' + PARSENAME(CAST(SERVERPROPERTY('ProductVersion') as varchar), 3) as decimal(4,2)) < 10.5) THEN 4.0 
                                    ELSE 0.
                                    END As MaxSize,
                                    (SELECT physical_name FROM sys.database_files WHERE type_desc = 'ROWS') as FilePath,
@@ -581,8 +580,8 @@ namespace DbControl.ViewModel
             string statsCommand2 = "";
             if (SqlDbObjectsAccess.SqlServerVersion(Parent.SqlConStringBuilder) == 2005)
             {
-                statsCommand2 = @"SELECT (SELECT AVG(daycount) FROM (SELECT Count(Time) as daycount, CONVERT(VARCHAR(10), MainData.Time, 110) as date FROM MainData GROUP BY CONVERT(VARCHAR(10), MainData.Time, 110)) as daycount WHERE daycount.date >= CONVERT(VARCHAR(10), @MeasureFrom, 110) AND daycount.date <= CONVERT(VARCHAR(10), @MeasureTil, 110)) as meanFrequency,
-                                (SELECT STDEV(daycount) FROM (SELECT Count(Time) as daycount, CONVERT(VARCHAR(10), MainData.Time, 110) as date FROM MainData GROUP BY CONVERT(VARCHAR(10), MainData.Time, 110)) as daycount WHERE daycount.date >= CONVERT(VARCHAR(10), @MeasureFrom, 110) AND daycount.date <= CONVERT(VARCHAR(10), @MeasureTil, 110)) as stdFrequency,
+                statsCommand2 = @"SELECT (SELECT AVG(daycount) FROM (SELECT Count(Time) as daycount, CONVERT(VARCHAR(10), MainData.Time, 112) as date FROM MainData GROUP BY CONVERT(VARCHAR(10), MainData.Time, 112)) as daycount WHERE daycount.date >= CONVERT(VARCHAR(10), @MeasureFrom, 112) AND daycount.date <= CONVERT(VARCHAR(10), @MeasureTil, 112)) as meanFrequency,
+                                (SELECT STDEV(daycount) FROM (SELECT Count(Time) as daycount, CONVERT(VARCHAR(10), MainData.Time, 112) as date FROM MainData GROUP BY CONVERT(VARCHAR(10), MainData.Time, 112)) as daycount WHERE daycount.date >= CONVERT(VARCHAR(10), @MeasureFrom, 112) AND daycount.date <= CONVERT(VARCHAR(10), @MeasureTil, 112)) as stdFrequency,
                                 (SELECT MAX([Time]) AS LastEntry FROM [dbo].[MainData]) as LastEntry, 
                                 (SELECT Count([PkIdent]) AS nUnits FROM [dbo].[MainData]) as nUnits";
             }
