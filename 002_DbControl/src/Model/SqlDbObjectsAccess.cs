@@ -96,7 +96,7 @@ namespace DbControl.Model
             try
             {
         	    FileInfo file1   = new FileInfo(path);
-                String   script1 = file1.OpenText().ReadToEnd();
+                String   script1 = File.ReadAllText(file1.FullName);
                 cmd.CommandText  = script1;
                 con.Open();
                 cmd.ExecuteNonQuery();
@@ -116,8 +116,8 @@ namespace DbControl.Model
 
         /// <summary>
         /// Collects the next batch into sqlCommand, ending at a line that is exactly "GO" after
-        /// trimming. Returns true only when a GO was reached, so text after the last GO is never
-        /// returned as a batch.
+        /// trimming or at the end of the file. Returns true when a batch was read, so text after
+        /// the last GO is returned as the last batch.
         /// </summary>
         private static bool GetNextCommand(StreamReader sr, StringBuilder sqlCommand)
         {
@@ -145,6 +145,8 @@ namespace DbControl.Model
                     sqlCommand.Append(line);
                     sqlCommand.Append("\r\n");
                 }
+
+                return sqlCommand.Length > 0;
             }
             catch(Exception ex)
             {
@@ -155,7 +157,7 @@ namespace DbControl.Model
         }
 
         /// <summary>
-        /// Runs each GO-terminated batch on the already open connection, after text placeholder
+        /// Runs each batch on the already open connection, after text placeholder
         /// replacement when parameters are given.
         /// </summary>
         private static void ExecuteSqlCommandsFromSqlScript(StreamReader sr, SqlConnection connection, int commandTimeOut, 
@@ -378,7 +380,7 @@ namespace DbControl.Model
             try
             {
                 FileInfo file = new FileInfo(path);
-                String script = file.OpenText().ReadToEnd();
+                String script = File.ReadAllText(file.FullName);
                 return script;
             }                
             catch (Exception e)

@@ -660,6 +660,9 @@ namespace DbControl.ViewModel
 				if (totalSqlCommand.ExecuteScalar() != DBNull.Value) TotalDeleted = Convert.ToInt32(totalSqlCommand.ExecuteScalar());
 				else TotalDeleted = 0;
 				DbCon.Close();
+				// The batches of this database start at the first and are counted from its units.
+				idxLoop = 0;
+				UnitsToDeleteRun = UnitsToDeleteRun;
 				InterpolateDuration();
 			}
 			catch (Exception)
@@ -769,7 +772,7 @@ namespace DbControl.ViewModel
 			// The shrink script is read from the configured scripts folder each time a deletion
 			// ends.
 			FileInfo f = new FileInfo(App.Settings.SqlScripts + "\\CleanupDb\\ShrinkLogFile.sql");
-			string script = f.OpenText().ReadToEnd();
+			string script = File.ReadAllText(f.FullName);
 			logfileSqlCommand.CommandText = script;
 			try
 			{
@@ -1040,10 +1043,16 @@ namespace DbControl.ViewModel
 		{
 			if (e.Error != null)
 			{
-				if (bgw_Operation == "Deletion")
+				if (bgw_Operation == "Deletion" || bgw_Operation == "ManualDeletion")
 				{
 					if (DbCon.State == ConnectionState.Open) DbCon.Close();
                     UiMessage.Display(LangResource.LangResource.DelMsgDelError + LangResource.LangResource.AppMsgDetails, e.Error.Message, UiMessage.eType.Error);
+				}
+				if (bgw_Operation == "Load" || bgw_Operation == "Populate")
+				{
+					// The next populate starts from the first table again, as after a finished one.
+					BgwLoop = 0;
+                    UiMessage.Display(LangResource.LangResource.SqlMsgTableDsFail + LangResource.LangResource.AppMsgDetails, e.Error.Message, UiMessage.eType.Error);
 				}
 				if (bgw_Operation == "Service")
 				{
@@ -1239,9 +1248,9 @@ namespace DbControl.ViewModel
 			SqlDataAdapter daSelect = new SqlDataAdapter(sqlSelect);
 			//for updates later
 			SqlCommandBuilder builder = new SqlCommandBuilder(daSelect);
-			// The same table instance is cleared and refilled, so the grid's existing bindings
-			// stay on it.
-			StaticTable.Clear();
+			// A new table is filled here, apart from the one the grid shows, and reaches the grid
+			// through the new view below.
+			StaticTable = new DataTable();
 			// Date and serial parameters are always added; the serial one is unused when the
 			// clause has no LIKE.
 			daSelect.Fill(StaticTable);
@@ -1373,10 +1382,10 @@ namespace DbControl.ViewModel
 			foreach (DataRow rowNumberSql in RowNumberTable.Rows)
 			{
 				// The dates are replaced by the first and last times found, so the pickers show
-				// the real range; an empty result gives NULL here and the cast throws.
+				// the real range; an empty result gives NULL here and keeps the dates.
 				RowNumber = (int)rowNumberSql["RowNumber"];
-				DateFrom = (DateTime)rowNumberSql["MinTime"];
-				DateUntil = (DateTime)rowNumberSql["MaxTime"];
+				if (rowNumberSql["MinTime"] != DBNull.Value) DateFrom = (DateTime)rowNumberSql["MinTime"];
+				if (rowNumberSql["MaxTime"] != DBNull.Value) DateUntil = (DateTime)rowNumberSql["MaxTime"];
 			}
 
 

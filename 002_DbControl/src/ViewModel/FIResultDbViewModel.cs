@@ -1,4 +1,6 @@
+using System;
 using System.Collections.ObjectModel;
+using System.Linq;
 using DbControl.Model;
 using DbControl.DataAccess;
 
@@ -80,11 +82,14 @@ namespace DbControl.ViewModel
         }
         public string Password
         {
-            // The view only ever gets asterisks. Writing the masked value back would store the
-            // asterisks as the password, unless it equals the stored value.
+            // The view only ever gets asterisks. Leading asterisks written back stand for the
+            // stored characters they mask, so only the characters typed after them are new.
             get { return HidePassword(ResultDb.SqlServer.Password); }
             set
             {
+                string stored = ResultDb.SqlServer.Password ?? "";
+                int kept = Math.Min(value.TakeWhile(c => c == '*').Count(), stored.Length);
+                value = stored.Substring(0, kept) + value.Substring(kept);
                 if (value == ResultDb.SqlServer.Password) return;
                 ResultDb.SqlServer.Password = value;
                 OnPropertyChanged("Password");

@@ -46,8 +46,8 @@ namespace DbControl.ViewModel
         }
 
         /// <summary>
-        /// Set by OnViewModelPropertyChanged whenever any tree node raises IsSelected, so it
-        /// follows the last node whose selection changed.
+        /// Set by OnViewModelPropertyChanged whenever a tree node becomes selected, so it follows
+        /// the last node selected.
         /// </summary>
         private TreeItemViewModel2 selectedModel;
         public TreeItemViewModel2 SelectedModel
@@ -410,12 +410,12 @@ namespace DbControl.ViewModel
         }
 
         /// <summary>
-        /// Only IsSelected changes are handled. Nodes that are deselected also reach here and
-        /// update SelectedModel, but only a selected node opens an editor.
+        /// Only IsSelected changes are handled. A node that is deselected leaves SelectedModel
+        /// as it is; a selected node becomes SelectedModel and opens its editor.
         /// </summary>
         private void OnViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == "IsSelected")
+            if (e.PropertyName == "IsSelected" && (sender as TreeItemViewModel2).IsSelected)
             {
                 SelectedModel = sender as TreeItemViewModel2;
                 if (SelectedModel.IsSelected)

@@ -869,9 +869,9 @@ namespace DbControl.ViewModel
                         _dbObjectRepository.AddDbObject(newDb);
                         _allDbObjectsVM.LoadSingleDb(newDb);
                         }
-                    // After a successful update, the database's table list is reloaded so new
-                    // tables appear.
-                    if (BoolUpdate)
+                    // After a successful update, the selected database's table list is reloaded so
+                    // new tables appear; a typed name without a selection has no list to reload.
+                    if (BoolUpdate && SelectedDatabase != null)
                         {
                         SelectedDatabase.GetTableList();
                         SelectedDatabase.GetTables();

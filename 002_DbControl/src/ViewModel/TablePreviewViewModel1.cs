@@ -114,8 +114,10 @@ namespace DbControl.ViewModel
 
         public override void UpdateLanguage()
         {
-            // Rebuilt from the current resource text so the title follows a language switch.
-            DisplayName = LangResource.LangResource.DelSetMsgLog + Database;
+            // Rebuilt from the current resource text so the title follows a language switch; a
+            // title that is the table name (no database given) stays.
+            if (Database != null)
+                DisplayName = LangResource.LangResource.DelSetMsgLog + Database;
         }
 
         void Update()

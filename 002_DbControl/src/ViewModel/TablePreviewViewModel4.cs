@@ -115,8 +115,10 @@ namespace DbControl.ViewModel
 
         public override void UpdateLanguage()
         {
-            // Rebuilt from the current resource text so the title follows a language switch.
-            DisplayName = LangResource.LangResource.ShrinkDbMsgCopyPreview + " (" + Database + ")";
+            // Rebuilt from the current resource text so the title follows a language switch; a
+            // title that is the table name (no database given) stays.
+            if (Database != null)
+                DisplayName = LangResource.LangResource.ShrinkDbMsgCopyPreview + " (" + Database + ")";
         }
 
         void Update()

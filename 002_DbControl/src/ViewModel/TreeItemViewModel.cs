@@ -406,9 +406,14 @@ namespace DbControl.ViewModel
                 {
                     // Propagate the the batch module to concret sql scripts 
                     DoWorkEventArgs newArgument = new DoWorkEventArgs(child.Children);
-                    // The nested call gets its own arguments, so a cancel inside it sets e.Cancel
-                    // only there and the outer loop stops at its own next check.
+                    // The nested call gets its own arguments, so a cancel inside it is carried
+                    // over to this run here.
                     batchPropagate(worker, newArgument);
+                    if (newArgument.Cancel)
+                    {
+                        e.Cancel = true;
+                        return;
+                    }
                 }
             }
         }
