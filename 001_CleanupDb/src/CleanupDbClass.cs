@@ -11,6 +11,7 @@ namespace CleanupDb
     public class CleanupDbClass
     {
         private static bool ServiceError;
+        private static bool ScriptError;
 
         private static ServiceController controller;
         private static string LineName = "";
@@ -117,16 +118,23 @@ namespace CleanupDb
             var scon = new SqlConnection(model.GetDbConnectionString(LineName));
             scon.InfoMessage += con_InfoMessage;
             // With this set, SQL errors of low severity arrive through InfoMessage instead of
-            // exceptions, and they are logged as Information entries.
+            // exceptions; con_InfoMessage logs them as errors and fails the cleanup.
             scon.FireInfoMessageEventOnUserErrors = true;
 
             var scmd = new SqlCommand();
             scmd.Connection = scon;
 
-            // The directory is joined by plain concatenation, so SqlPath must end with a path
-            // separator.
-            var info = new FileInfo(sqlScriptPath + "ProcEXEC.sql");
-            var strSQL = info.OpenText().ReadToEnd();
+            string strSQL;
+            try
+            {
+                var info = new FileInfo(Path.Combine(sqlScriptPath, "ProcEXEC.sql"));
+                strSQL = info.OpenText().ReadToEnd();
+            }
+            catch (Exception ex)
+            {
+                WriteToEventLog(Msg + ex.Message, EventLogEntryType.Error);
+                return false;
+            }
 
             scmd.CommandText = strSQL;
             // The timeout is in seconds, here one hour for the cleanup script.
@@ -146,8 +154,8 @@ namespace CleanupDb
                     var serviceCompliance = model.CheckCollectorCompliance(LineName);
                     if (string.IsNullOrEmpty(serviceCompliance))
                     {
-                        // The script runs only if stopping did not throw. Stop() does not wait, so
-                        // the service may still be stopping when the script starts.
+                        // The script runs only if stopping did not throw, and after the service
+                        // has stopped.
                         StopService(collectorName, collectorHost);
                         if (!ServiceError)
                             TriggerDatabaseDeletion(scon, scmd, collectorName, collectorHost, true);
@@ -171,12 +179,12 @@ namespace CleanupDb
                 scon.Close();
             }
 
-            return true;
+            return !ScriptError && !ServiceError;
         }
 
         /// <summary>
-        /// SQL errors are logged, not rethrown, so ExecuteCleanup still returns true after a failed
-        /// script. The restart in finally runs even when the script fails.
+        /// SQL errors are logged, not rethrown, and make ExecuteCleanup return false. The restart
+        /// in finally runs even when the script fails.
         /// </summary>
         private void TriggerDatabaseDeletion(SqlConnection sqlcon, SqlCommand sqlcmd, string collectorName, string collectorHost, bool restartService = false)
         {
@@ -188,6 +196,7 @@ namespace CleanupDb
             }
             catch (Exception ex)
             {
+                ScriptError = true;
                 WriteToEventLog(Msg + ex.Message, EventLogEntryType.Error);
             }
             finally
@@ -208,6 +217,7 @@ namespace CleanupDb
                                                                               || controller.Status.Equals(ServiceControllerStatus.Paused))
                 {
                     controller.Stop();
+                    controller.WaitForStatus(ServiceControllerStatus.Stopped);
                 }
             }
             catch (Exception ex)
@@ -224,8 +234,10 @@ namespace CleanupDb
             {
                 controller = new ServiceController(collectorName, collectorHost);
 
-                // Start() is issued for paused and stop-pending services as well; it does not wait
-                // for the service to reach Running.
+                // A stop-pending service is started once it has stopped. Start() is issued for paused
+                // services as well; it does not wait for the service to reach Running.
+                if (controller.Status.Equals(ServiceControllerStatus.StopPending))
+                    controller.WaitForStatus(ServiceControllerStatus.Stopped);
                 if (controller.Status.Equals(ServiceControllerStatus.Stopped) || controller.Status.Equals(ServiceControllerStatus.StopPending)
                                                                               || controller.Status.Equals(ServiceControllerStatus.Paused))
                 {
@@ -247,7 +259,9 @@ namespace CleanupDb
         /// <param name="e"></param>
         private void con_InfoMessage(object obj, SqlInfoMessageEventArgs e)
         {
-            WriteToEventLog(Msg + e.Message, EventLogEntryType.Information);
+            var error = e.Errors.Cast<SqlError>().Any(i => i.Class > 10);
+            if (error) ScriptError = true;
+            WriteToEventLog(Msg + e.Message, error ? EventLogEntryType.Error : EventLogEntryType.Information);
         }
 
         /// <summary>

@@ -5,11 +5,11 @@ namespace CleanupDb
         static void Main(string[] args)
         {
             CleanupDbClass dbClass = new CleanupDbClass();
-            // The result is ignored, so the process exit code is 0 whether or not the cleanup
-            // succeeded.
+            // A failed cleanup ends the process with exit code 1, so the caller can detect it.
             bool executionResult = dbClass.ExecuteCleanup(args);
             if (!executionResult)
             {
+                System.Environment.ExitCode = 1;
             }
         }
     }

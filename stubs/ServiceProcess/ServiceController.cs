@@ -1,6 +1,7 @@
 // Stand-in for the Windows service manager, for runs off Windows: the few System.ServiceProcess
-// members CleanupDb calls (ServiceController(name, machineName), Status, Stop(), Start() and
-// ServiceControllerStatus), backed by plain files instead of a service control manager.
+// members CleanupDb calls (ServiceController(name, machineName), Status, Stop(), Start(),
+// WaitForStatus() and ServiceControllerStatus), backed by plain files instead of a service control
+// manager.
 //
 // The folder is named by the environment variable SERVICE_STUB_DIR:
 //   $SERVICE_STUB_DIR/<machineName>/<serviceName>.state  holds the service's status as one word
@@ -8,7 +9,8 @@
 //                                                        a service without this file does not exist
 //   $SERVICE_STUB_DIR/transitions.log                    gets one line per transition:
 //                                                        <machine> TAB <service> TAB <old> -> <new>
-// Stop() and Start() complete at once (no StopPending/StartPending in between).
+// Stop() and Start() complete at once (no StopPending/StartPending in between); a state file that
+// holds StopPending is completed to Stopped by WaitForStatus(Stopped).
 
 using System.IO;
 using System.Text;
@@ -65,6 +67,19 @@ namespace System.ServiceProcess
             if (current != ServiceControllerStatus.Stopped)
                 throw new InvalidOperationException("Cannot start service " + ServiceName + " on computer '" + MachineName + "'.");
             Transition(current, ServiceControllerStatus.Running);
+        }
+
+        /// <summary>
+        /// Returns once the service has the status: a stopping service stops now. A status that
+        /// would never come throws instead of waiting for ever.
+        /// </summary>
+        public void WaitForStatus(ServiceControllerStatus desiredStatus)
+        {
+            var current = ReadStatus();
+            if (current == ServiceControllerStatus.StopPending && desiredStatus == ServiceControllerStatus.Stopped)
+                Transition(current, desiredStatus);
+            else if (current != desiredStatus)
+                throw new InvalidOperationException("Service " + ServiceName + " on computer '" + MachineName + "' is " + current + " and does not become " + desiredStatus + ".");
         }
 
         private static string StateDirectory
