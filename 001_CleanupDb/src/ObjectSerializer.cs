@@ -40,18 +40,20 @@ namespace CleanupDb
             string filename = getFilename(so);
             try
             {
-                // FileMode.Create truncates an existing file, so a serializer failure after this
-                // point leaves the file empty.
-                using (FileStream fs = new FileStream(filename, FileMode.Create))
+                // The XML is written to memory first, so a serializer failure leaves an existing
+                // file as it was.
+                using (MemoryStream ms = new MemoryStream())
                 {
                     try
                     {
                         XmlSerializer xs = new XmlSerializer(typeof(T));
-                        xs.Serialize(fs, so);
+                        xs.Serialize(ms, so);
                     }
                     catch (Exception)
                     {
+                        return;
                     }
+                    File.WriteAllBytes(filename, ms.ToArray());
                 }
             }
             catch (Exception)
@@ -68,7 +70,7 @@ namespace CleanupDb
             string filename = getFilename(so);
             try
             {
-                using (FileStream fs = new FileStream(filename, FileMode.Open))
+                using (FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read))
                 {
                     try
                     {
