@@ -87,7 +87,7 @@ namespace CleanupDb.FactoryModelVersion2
             List<FISqlServer> result = new List<FISqlServer>();
             foreach (FILine line in Lines)
             {
-                if (line.ResultDb.SqlServer != null && !string.IsNullOrEmpty(line.ResultDb.SqlServer.DataSource))
+                if (line.ResultDb != null && line.ResultDb.SqlServer != null && !string.IsNullOrEmpty(line.ResultDb.SqlServer.DataSource))
                 {
                     if (!result.Any(s => s.DataSource == line.ResultDb.SqlServer.DataSource))
                         result.Add(line.ResultDb.SqlServer);
@@ -120,7 +120,7 @@ namespace CleanupDb.FactoryModelVersion2
                         Server.Add(line.Collector.Location);
                 }
 
-                if (line.ResultDb.SqlServer != null)
+                if (line.ResultDb.SqlServer != null && line.ResultDb.SqlServer.Location != null)
                 {
                     if (!Server.Any(n => n.Name == line.ResultDb.SqlServer.Location.Name))
                         Server.Add(line.ResultDb.SqlServer.Location);
@@ -151,7 +151,7 @@ namespace CleanupDb.FactoryModelVersion2
                         line.Collector.Location = Server.Where(n => n.Name == line.Collector.Location.Name).Single();
                 }
 
-                if (line.ResultDb.SqlServer != null)
+                if (line.ResultDb.SqlServer != null && line.ResultDb.SqlServer.Location != null)
                 {
                     if (Server.Any(n => n.Name == line.ResultDb.SqlServer.Location.Name))
                         line.ResultDb.SqlServer.Location = Server.Where(n => n.Name == line.ResultDb.SqlServer.Location.Name).Single();
@@ -193,12 +193,11 @@ namespace CleanupDb.FactoryModelVersion2
             }
         }
         /// <summary>
-        /// The line is found by a case-insensitive substring match. Single() throws if no line or
-        /// more than one line matches, for example when "Line1" also matches "Line10".
+        /// The line name must match exactly. Single() throws if no line has this name.
         /// </summary>
         public void RemoveScheduledTask(string lineName, string taskName)
         {
-            FILine line = Lines.Where(n => n.Name.IndexOf(lineName, StringComparison.CurrentCultureIgnoreCase) >= 0).Single();
+            FILine line = Lines.Where(n => n.Name == lineName).Single();
 
             // The task name match is exact and case-sensitive. If no task matches, nothing
             // happens.
@@ -216,7 +215,7 @@ namespace CleanupDb.FactoryModelVersion2
         public void AddScheduledTask(string lineName, string taskName, TaskType type, FIServer location)
         {
             // get the line
-            FILine line = Lines.Where(n => n.Name.IndexOf(lineName, StringComparison.CurrentCultureIgnoreCase) >= 0).Single();
+            FILine line = Lines.Where(n => n.Name == lineName).Single();
             
             // add new task
             FITask newTask = new FITask(taskName, lineName, type, location);
@@ -230,7 +229,7 @@ namespace CleanupDb.FactoryModelVersion2
         public void EditScheduledTask(string lineName, string taskName, TaskType type, FIServer location)
         {
             // get the line
-            FILine line = Lines.Where(n => n.Name.IndexOf(lineName, StringComparison.CurrentCultureIgnoreCase) >= 0).Single();
+            FILine line = Lines.Where(n => n.Name == lineName).Single();
 
             // new task with new name
             FITask newTask = new FITask(taskName, lineName, type, location);
@@ -309,7 +308,7 @@ namespace CleanupDb.FactoryModelVersion2
             {
                 FILine line = Lines.Where(n => n.Name == lineName).First();
                 FISqlDb db = line.ResultDb;
-                FISqlServer sqlServer = line.ResultDb.SqlServer;
+                FISqlServer sqlServer = db?.SqlServer;
                 FICollector collector = line.Collector;
 
                 if (db == null || string.IsNullOrEmpty(db.Name))
@@ -374,7 +373,7 @@ namespace CleanupDb.FactoryModelVersion2
             {
                 FILine line = Lines.Where(n => n.Name == lineName).First();
                 FISqlDb db = line.ResultDb;
-                FISqlServer sqlServer = line.ResultDb.SqlServer;
+                FISqlServer sqlServer = db?.SqlServer;
 
                 // The non-short-circuit & still evaluates both operands. That is harmless here
                 // because both are plain null checks.

@@ -126,11 +126,11 @@ namespace CleanupDb.FactoryModelVersion3
 
         #region methods
         /// <summary>
-        /// Always resets the path to "ResultDb", whatever the DatabaseType is.
+        /// Resets the path to the one of its DatabaseType; "ResultDb" when no type is set.
         /// </summary>
         public void UpdateInstancePath()
         {
-            InstancePath = "ResultDb";
+            InstancePath = DatabaseType == QuavoriaDbType.ParamDb ? "ParamDb" : DatabaseType == QuavoriaDbType.PersistenceDb ? "PersistenceDb" : "ResultDb";
         }
         #endregion
     }

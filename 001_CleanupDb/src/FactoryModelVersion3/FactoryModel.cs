@@ -82,9 +82,7 @@ namespace CleanupDb.FactoryModelVersion3
 
             foreach (var line in this.Lines)
             {
-                // line.ResultDb is dereferenced without a null check, so a line with no ResultDb
-                // throws here.
-                if (line.ResultDb.SqlServer != null && !string.IsNullOrEmpty(line.ResultDb.SqlServer.DataSource))
+                if (line.ResultDb != null && line.ResultDb.SqlServer != null && !string.IsNullOrEmpty(line.ResultDb.SqlServer.DataSource))
                 {
                     /// check if the datasource already exists in the list
                     if (!SqlServerCollection.Any(s => s.DataSource == line.ResultDb.SqlServer.DataSource))
@@ -144,19 +142,19 @@ namespace CleanupDb.FactoryModelVersion3
                         // "PC12\SQL" into "<new>2\SQL".
                         foreach (var item in this.Databases)
                         {
-                            if (item.DataSource.Contains(currentMachine))
+                            if (item.DataSource != null && item.DataSource.Contains(currentMachine))
                                 item.DataSource = item.DataSource.Replace(currentMachine, curMachine);
                         }
 
                         foreach (var line in this.Lines)
                         {
-                            if (line.Archive.ServerLocation == currentMachine)
+                            if (line.Archive != null && line.Archive.ServerLocation == currentMachine)
                                 line.Archive.ServerLocation = curMachine;
 
-                            if (line.Collector.ServerLocation == currentMachine)
+                            if (line.Collector != null && line.Collector.ServerLocation == currentMachine)
                                 line.Collector.ServerLocation = curMachine;
 
-                            if (line.ResultDb.DataSource.Contains(currentMachine))
+                            if (line.ResultDb != null && line.ResultDb.DataSource != null && line.ResultDb.DataSource.Contains(currentMachine))
                                 line.ResultDb.DataSource = line.ResultDb.DataSource.Replace(currentMachine, curMachine);
 
                             foreach (var task in line.Tasks.Tasks)
@@ -241,9 +239,8 @@ namespace CleanupDb.FactoryModelVersion3
 
         public void RemoveScheduledTask(string lineName, string taskName)
         {
-            // Matches by case-insensitive substring. Single() throws when no line or more than one
-            // line matches; for example "L1" matches both "L1" and "L10".
-            var line = Lines.Where(n => n.Name.IndexOf(lineName, System.StringComparison.CurrentCultureIgnoreCase) >= 0).Single();
+            // The line name must match exactly. Single() throws when no line has this name.
+            var line = Lines.Where(n => n.Name == lineName).Single();
             if (line.Tasks.Tasks.Any(t => t.Name == taskName))
             {
                 var task = line.Tasks.Tasks.Where(t => t.Name == taskName).Single();
@@ -253,7 +250,7 @@ namespace CleanupDb.FactoryModelVersion3
 
         public void AddScheduledTask(string lineName, string taskName, TaskType type,FIServerV3 location )
         {
-            var line = Lines.Where(n => n.Name.IndexOf(lineName, System.StringComparison.CurrentCultureIgnoreCase) >= 0).Single();
+            var line = Lines.Where(n => n.Name == lineName).Single();
             // The task is added even if one with the same name already exists.
             FITaskV3 newTask = new FITaskV3(taskName, lineName, type, location);
             line.Tasks.Tasks.Add(newTask);
@@ -268,7 +265,7 @@ namespace CleanupDb.FactoryModelVersion3
         /// <param name="location"></param>
         public void EditScheduledTask(string lineName, string taskName, TaskType type, FIServerV3 location)
         {
-            var line = Lines.Where(n => n.Name.IndexOf(lineName, System.StringComparison.CurrentCultureIgnoreCase) >= 0).Single();
+            var line = Lines.Where(n => n.Name == lineName).Single();
             FITaskV3 newTask = new FITaskV3(taskName, lineName, type, location);
             // Edits only existing tasks. The replacement goes to the end of the list, so the task
             // order changes.
@@ -335,9 +332,7 @@ namespace CleanupDb.FactoryModelVersion3
             {
                 var line = this.Lines.Where(n => n.Name == lineName).First();
                 var db = line.ResultDb;
-                // Reads ResultDb.SqlServer before the null check on db, so a null ResultDb throws
-                // here instead of returning the message.
-                var sqlServer = line.ResultDb.SqlServer;
+                var sqlServer = db?.SqlServer;
                 var collector = line.Collector;
                 if (db == null || string.IsNullOrEmpty(db.Name))
                 {
@@ -401,7 +396,7 @@ namespace CleanupDb.FactoryModelVersion3
             {
                 var line = this.Lines.Where(n => n.Name == lineName).First();
                 var db = line.ResultDb;
-                var sqlServer = line.ResultDb.SqlServer;
+                var sqlServer = db?.SqlServer;
                 if (db != null && sqlServer != null)
                 {
                     sb.DataSource = sqlServer.DataSource;
