@@ -68,7 +68,8 @@ namespace CleanupDb.Tests
             File.WriteAllText(Path.Combine(ServiceFolder, machine, service + ".state"), status);
         }
 
-        public void Run(params string[] args)
+        /// <summary>Runs CleanupDb and returns its exit code.</summary>
+        public int Run(params string[] args)
         {
             var exe = Path.Combine(Folder, "CleanupDb.exe");
             var start = new ProcessStartInfo(OnWindows ? exe : "mono", Quote(OnWindows ? args : new[] { exe }.Concat(args)))
@@ -85,6 +86,7 @@ namespace CleanupDb.Tests
                     process.Kill();
                     throw new TimeoutException("CleanupDb did not finish");
                 }
+                return process.ExitCode;
             }
         }
 

@@ -289,7 +289,8 @@ namespace CleanupDb.FactoryModelVersion2
             {
                 // An empty Name or the literal "default" means the default instance, so only the
                 // host is used. For example, Location "SRV1" gives "SRV1", while Name "SQLEXPRESS"
-                // gives "SRV1\SQLEXPRESS". Location must be non-null.
+                // gives "SRV1\SQLEXPRESS". Without a Location there is no data source.
+                if (Location == null) return null;
                 if (string.IsNullOrEmpty(Name) | Name == "default")
                     return Location.Name;
                 return Location.Name + "\\" + Name;

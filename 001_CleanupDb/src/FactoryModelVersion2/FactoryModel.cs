@@ -120,7 +120,7 @@ namespace CleanupDb.FactoryModelVersion2
                         Server.Add(line.Collector.Location);
                 }
 
-                if (line.ResultDb.SqlServer != null && line.ResultDb.SqlServer.Location != null)
+                if (line.ResultDb != null && line.ResultDb.SqlServer != null && line.ResultDb.SqlServer.Location != null)
                 {
                     if (!Server.Any(n => n.Name == line.ResultDb.SqlServer.Location.Name))
                         Server.Add(line.ResultDb.SqlServer.Location);
@@ -151,7 +151,7 @@ namespace CleanupDb.FactoryModelVersion2
                         line.Collector.Location = Server.Where(n => n.Name == line.Collector.Location.Name).Single();
                 }
 
-                if (line.ResultDb.SqlServer != null && line.ResultDb.SqlServer.Location != null)
+                if (line.ResultDb != null && line.ResultDb.SqlServer != null && line.ResultDb.SqlServer.Location != null)
                 {
                     if (Server.Any(n => n.Name == line.ResultDb.SqlServer.Location.Name))
                         line.ResultDb.SqlServer.Location = Server.Where(n => n.Name == line.ResultDb.SqlServer.Location.Name).Single();
@@ -185,7 +185,7 @@ namespace CleanupDb.FactoryModelVersion2
             {
                 if (line.Archive.Location != null && line.Archive.Location.IsLocal) line.Archive.Location.Name = local;
                 if (line.Collector.Location != null && line.Collector.Location.IsLocal) line.Collector.Location.Name = local;
-                if (line.ResultDb.SqlServer != null && line.ResultDb.SqlServer.Location != null && line.ResultDb.SqlServer.Location.IsLocal) line.ResultDb.SqlServer.Location.Name = local;
+                if (line.ResultDb != null && line.ResultDb.SqlServer != null && line.ResultDb.SqlServer.Location != null && line.ResultDb.SqlServer.Location.IsLocal) line.ResultDb.SqlServer.Location.Name = local;
                 foreach (FITask task in line.Tasks.Tasks)
                 {
                     if (task.Location != null && task.Location.IsLocal) task.Location.Name = local;
