@@ -59,5 +59,23 @@ namespace DbControl.Tests
 
             Assert.Same(line2, tree.SelectedModel);
         }
+
+        /// <summary>
+        /// Saving a module tree that can't be written shows the serializer's error and no success
+        /// text; the view model's constructor reads App, so it is made without it.
+        /// </summary>
+        [Fact]
+        public void FailedModuleTreeSaveIsNotReportedAsSaved()
+        {
+            var shown = new List<string>();
+            UiMessage.AttachMessageMonitor((status, log, type) => shown.Add(status));
+            var shrink = (ShrinkDbTreeViewModel)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(ShrinkDbTreeViewModel));
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "ShrinkDbConf.xml");
+            typeof(ShrinkDbTreeViewModel).GetField("_modTree", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(shrink, new ModuleTree(path));
+
+            shrink.SaveCommand.Execute(null);
+
+            Assert.Equal(new[] { path + " " + DbControl.LangResource.LangResource.ObjSerFileFail + DbControl.LangResource.LangResource.AppMsgDetails }, shown);
+        }
     }
 }

@@ -220,18 +220,18 @@ namespace DbControl.Model
             return filename;
         }
 
-        public static void Serialize(ISerializableObject so)
+        public static bool Serialize(ISerializableObject so)
         {
             string filename = getFilename(so);
 
             try
             {
-                // FileMode.Create truncates an existing file before serializing, so a failure
-                // inside the inner try leaves a partial or empty file.
-                using (System.IO.FileStream fs = new System.IO.FileStream(filename, System.IO.FileMode.Create))
+                // The XML is written to memory first, so a serializer failure leaves an existing
+                // file as it was.
+                using (System.IO.MemoryStream fs = new System.IO.MemoryStream())
                 {
                     // Inner catch reports serializer errors; the outer one reports failures to
-                    // open or create the file.
+                    // write the file. Either returns false.
                     try
                     {
                         System.Xml.Serialization.XmlSerializer xs = new System.Xml.Serialization.XmlSerializer(typeof(T));
@@ -243,14 +243,18 @@ namespace DbControl.Model
                         // Error
                         string text = filename + " " + LangResource.LangResource.ObjSerFail + LangResource.LangResource.AppMsgDetails;
                         UiMessage.Display(text, e.Message, UiMessage.eType.Error);
+                        return false;
                     }
+                    System.IO.File.WriteAllBytes(filename, fs.ToArray());
                 }
             }
             catch (System.Exception e)
             {
                 string text = filename + " " + LangResource.LangResource.ObjSerFileFail + LangResource.LangResource.AppMsgDetails;
                 UiMessage.Display(text, e.Message, UiMessage.eType.Error);
+                return false;
             }
+            return true;
         }
 
         public static T Deserialize(ISerializableObject so)
@@ -261,7 +265,7 @@ namespace DbControl.Model
             {
                 // FileMode.Open throws FileNotFoundException when the file is absent, which the
                 // dedicated catch below turns into a new file.
-                using (System.IO.FileStream fs = new System.IO.FileStream(filename, System.IO.FileMode.Open))
+                using (System.IO.FileStream fs = new System.IO.FileStream(filename, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                 {
                     try
                     {

@@ -78,9 +78,9 @@ namespace DbControl.Model
         /// <summary>
         /// Save this module to XML.
         /// </summary>
-        public void SaveToXML()
+        public bool SaveToXML()
         {
-            ObjectSerializer<ModuleTree>.Serialize(this);
+            return ObjectSerializer<ModuleTree>.Serialize(this);
         }
 
         /// <summary>

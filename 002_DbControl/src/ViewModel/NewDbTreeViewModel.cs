@@ -761,12 +761,12 @@ namespace DbControl.ViewModel
             {
             if (_modTree != null)
                 {
-                // The success message appears only when SaveToXML returns. A failure ends silently
-                // with no message.
+                // The success message appears only when SaveToXML succeeded; a failure is shown by
+                // the serializer.
                 try
                     {
-                    _modTree.SaveToXML();
-                    UiMessage.Display(LangResource.LangResource.NewDbChangesSuccess, "", UiMessage.eType.Info);
+                    if (_modTree.SaveToXML())
+                        UiMessage.Display(LangResource.LangResource.NewDbChangesSuccess, "", UiMessage.eType.Info);
                     }
                 catch (Exception)
                     {

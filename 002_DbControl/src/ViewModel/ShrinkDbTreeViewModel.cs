@@ -543,8 +543,8 @@ namespace DbControl.ViewModel
             {
                 try
                 {
-                    _modTree.SaveToXML();
-                    UiMessage.Display(LangRes.NewDbChangesSuccess, "", UiMessage.eType.Info);
+                    if (_modTree.SaveToXML())
+                        UiMessage.Display(LangRes.NewDbChangesSuccess, "", UiMessage.eType.Info);
                 }
                 catch (Exception)
                 {
