@@ -119,7 +119,7 @@ namespace DbControl.DataAccess {
 						// The description holds "Key:Value" pairs separated by ';', and only the
 						// Line and Type values are rewritten, for example
 						// "Line:3;Type:CleanupDb;x" with line 5 becomes "Line:5;Type:CleanupDb;x".
-						string[] _desc = obj.Definition.RegistrationInfo.Description.Split(';'); //Metadaten auf TaskDescription schreiben
+						string[] _desc = (obj.Definition.RegistrationInfo.Description ?? "").Split(';'); //Metadaten auf TaskDescription schreiben
 						for (int i = 0; i < _desc.Length; i++) {
 							string s = _desc[i];
 							if (s.Contains(':')) {
@@ -133,10 +133,9 @@ namespace DbControl.DataAccess {
 							}
 						}
 						string _newdesc = "";
-						foreach (string s in _desc) {
-							// Comparing by value rather than position drops the ';' after every
-							// part equal to the last part, so "a;a" becomes "aa".
-							if(s == _desc.Last()) _newdesc = _newdesc + s; else _newdesc = _newdesc + s +";";
+						for (int i = 0; i < _desc.Length; i++) {
+							// Every part but the last is followed by ';', so "a;a" stays "a;a".
+							if(i == _desc.Length - 1) _newdesc = _newdesc + _desc[i]; else _newdesc = _newdesc + _desc[i] +";";
 						}
 						obj.Definition.RegistrationInfo.Description = _newdesc;
 

@@ -235,7 +235,8 @@ namespace DbControl.ViewModel
 
             if (e.PropertyName == IsSelected)
             {
-                // Unchecking a table leaves SelectedTableName and Columns as they were.
+                // Unchecking the table named in SelectedTableName hands the name to a table still
+                // selected, or clears it; Columns stay as they were.
                 if ((sender as DbTableObjectViewModel).IsSelected)
                 {
                     this.SelectedTableName = (sender as DbTableObjectViewModel).Name;
@@ -243,6 +244,8 @@ namespace DbControl.ViewModel
                     // name.
                     Columns = SqlDbObjectsAccess.GetColumnCollectionFromTable(this.SelectedDatabase.Tables.Tables[(sender as DbTableObjectViewModel).Name]);
                 }
+                else if ((sender as DbTableObjectViewModel).Name == this.SelectedTableName)
+                    this.SelectedTableName = Tables.Where(item => item.IsSelected).Select(item => item.Name).LastOrDefault();
             }
         }
         #endregion

@@ -561,17 +561,19 @@ namespace DbControl.ViewModel
         {
          try
          {
-          var log = new System.Diagnostics.EventLog("Quavoria", serverName);
-          string sLogName = log.LogDisplayName;
-          EventLogEntryCollection logEntryCollection = log.Entries;
-          
-          foreach (EventLogEntry logEntry in logEntryCollection)
+          using (var log = new System.Diagnostics.EventLog("Quavoria", serverName))
           {
-           // Line breaks are replaced with single spaces so each entry shows on one row. The
-           // pattern handles "\n" and "\n\n"; a "\r" before a line break is left in the text.
-           string message = Regex.Replace(logEntry.Message, @"\n\n?|\n", " ");
-           var messageLog = new MessageLog(serverName, logEntry.Source, logEntry.TimeGenerated,logEntry.EntryType.ToString(), message);
-           MessageList.Add(messageLog);
+           string sLogName = log.LogDisplayName;
+           EventLogEntryCollection logEntryCollection = log.Entries;
+          
+           foreach (EventLogEntry logEntry in logEntryCollection)
+           {
+            // Line breaks are replaced with single spaces so each entry shows on one row. The
+            // pattern handles "\n" and "\n\n"; a "\r" before a line break is left in the text.
+            string message = Regex.Replace(logEntry.Message, @"\n\n?|\n", " ");
+            var messageLog = new MessageLog(serverName, logEntry.Source, logEntry.TimeGenerated,logEntry.EntryType.ToString(), message);
+            MessageList.Add(messageLog);
+           }
           }
          }
          catch (InvalidOperationException)
@@ -765,12 +767,11 @@ namespace DbControl.ViewModel
         {
             // check if given name exists in the view model
            
-            if (AllTasks.Any(n=>n.Name == e.RemovedTask.Name))
+            // An unsaved new task may share the removed name, so only a saved one is removed.
+            if (AllTasks.Any(n=>n.Name == e.RemovedTask.Name && !n.IsNewTask))
             {
              //clean up
-             var taskVm = AllTasks.Where(n => n.Name == e.RemovedTask.Name).Single();
-             // Single throws if two view models share the removed name, for example an unsaved new
-             // task with the same name as a saved one.
+             var taskVm = AllTasks.Where(n => n.Name == e.RemovedTask.Name && !n.IsNewTask).Single();
              AllTasks.Remove(taskVm);
 
             }

@@ -148,14 +148,14 @@ namespace DbControl.ViewModel
         #region Commands
 
         /// <summary>
-        /// Returns instance of RelayCommand that calls method Save()
+        /// Returns instance of RelayCommand that calls method Save() while the paths are valid
         /// </summary>
         public ICommand SaveCommand
         {
             get
             {
                 if (_saveCommand == null){
-                    _saveCommand = new RelayCommand(param => this.Save());
+                    _saveCommand = new RelayCommand(param => this.Save(), param => ApObject.IsValid);
                 }
                 return _saveCommand;
             }

@@ -8,7 +8,7 @@ namespace DbControl.ViewModel
 {
     /// <summary>
     /// Wraps either a DeleteTask or a BackupTask for editing. The properties read the delete task
-    /// first, so if both are present the backup task is skipped.
+    /// first, so if both are present the backup task is skipped on reads; writes go to both.
     /// </summary>
     public class ArchiveTaskViewModel : WorkspaceViewModel, IDataErrorInfo
     {
@@ -59,7 +59,7 @@ namespace DbControl.ViewModel
             {
                 if (_deleteTask != null)
                     _deleteTask.ArcTask = value;
-                else if (_backupTask != null)
+                if (_backupTask != null)
                     _backupTask.ArcTask = value;
 
                 // Picking an action also picks the batch file and moves ArcType to match. Setting
@@ -101,7 +101,7 @@ namespace DbControl.ViewModel
             set {
                 if (_deleteTask != null)
                     _deleteTask.ArcType = value;
-                else if (_backupTask != null)
+                if (_backupTask != null)
                     _backupTask.ArcType = value;
 
                 // Destination is cleared first, while the backup task may still exist, so
@@ -150,7 +150,7 @@ namespace DbControl.ViewModel
             set{
                 if (_deleteTask != null)
                     _deleteTask.Active = value;
-                else if (_backupTask != null)
+                if (_backupTask != null)
                     _backupTask.Active = value;
                 OnPropertyChanged("IsActive");
             }
@@ -169,7 +169,7 @@ namespace DbControl.ViewModel
 
                 if (_deleteTask != null)
                     _deleteTask.Source.Value = value;
-                else if (_backupTask != null)
+                if (_backupTask != null)
                     _backupTask.Source.Value = value;
                 OnPropertyChanged("Source");
             }
@@ -208,7 +208,7 @@ namespace DbControl.ViewModel
             set{
                 if (_deleteTask != null)
                     _deleteTask.Execute.Value = value;
-                else if (_backupTask != null)
+                if (_backupTask != null)
                     _backupTask.Execute.Value = value;
                 OnPropertyChanged("Execute");
             }
@@ -226,7 +226,7 @@ namespace DbControl.ViewModel
             set{
                 if (_deleteTask != null)
                     _deleteTask.Filter.Value = value;
-                else if (_backupTask != null)
+                if (_backupTask != null)
                     _backupTask.Filter.Value = value;
                 OnPropertyChanged("Filter");
             }
@@ -262,7 +262,7 @@ namespace DbControl.ViewModel
                 if (value) {
                     if (_deleteTask != null)
                         _deleteTask.Filter.Type = FilterType.Within;
-                    else if (_backupTask != null)
+                    if (_backupTask != null)
                         _backupTask.Filter.Type = FilterType.Within;
                 }
                 OnPropertyChanged("IsFilterWithin");
@@ -300,7 +300,7 @@ namespace DbControl.ViewModel
                 if (value) {
                     if (_deleteTask != null)
                         _deleteTask.Filter.Type = FilterType.Prior;
-                    else if (_backupTask != null)
+                    if (_backupTask != null)
                         _backupTask.Filter.Type = FilterType.Prior;
                 }
                 OnPropertyChanged("IsFilterPrior");

@@ -46,6 +46,7 @@ namespace DbControl.ViewModel
         #region private members
         private BackgroundWorker bgw = new BackgroundWorker(); //background worker to distribute files
         private int bgw_loopIndex = 0;
+        private bool bgw_failed = false; //set when a server failed, so the run does not end with the success message
         private bool manageFilesFiles = true, sqlScripts = true, factoryDataFile = true;
         private bool startEnabled = true, cancelEnabled = false; //variables to enable or disable the start and cancel button
         #endregion
@@ -146,7 +147,7 @@ namespace DbControl.ViewModel
             {
                 if (_selectAllCommand == null)
                 {
-                    _selectAllCommand = new RelayCommand(param => SelectAll());
+                    _selectAllCommand = new RelayCommand(param => SelectAll(), param => !bgw.IsBusy);
                 }
                 return _selectAllCommand;
             }
@@ -157,7 +158,7 @@ namespace DbControl.ViewModel
             {
                 if (_clearSelectionCommand == null)
                 {
-                    _clearSelectionCommand = new RelayCommand(param => ClearSelection());
+                    _clearSelectionCommand = new RelayCommand(param => ClearSelection(), param => !bgw.IsBusy);
                 }
                 return _clearSelectionCommand;
             }
@@ -312,6 +313,7 @@ namespace DbControl.ViewModel
             if (e.Error != null)
             {
                 UiMessage.Display(LangResource.LangResource.FDMsgErrorFiles + LangResource.LangResource.AppMsgDetails, e.Error.Message, UiMessage.eType.Error);
+                bgw_failed = true;
                 // After an error the worker restarts and resumes after the failing server because
                 // bgw_loopIndex was already advanced.
                 bgw.RunWorkerAsync();
@@ -323,6 +325,7 @@ namespace DbControl.ViewModel
                 // The index is reset only on cancel or full completion, so the next Start goes
                 // over all selected servers again.
                 bgw_loopIndex = 0;
+                bgw_failed = false;
                 ServiceMessage = "";
                 StartEnabled = !bgw.IsBusy;
                 CancelEnabled = bgw.IsBusy;
@@ -334,13 +337,16 @@ namespace DbControl.ViewModel
                 {
                     if ((bool)e.Result)
                     {
+                        bgw_failed = true;
                         bgw.RunWorkerAsync();
                     }
                 }
                 else
                 {
                     bgw_loopIndex = 0;
-                    UiMessage.Display(LangResource.LangResource.FDMsgFilesSuccess, "", UiMessage.eType.Info);
+                    if (!bgw_failed)
+                        UiMessage.Display(LangResource.LangResource.FDMsgFilesSuccess, "", UiMessage.eType.Info);
+                    bgw_failed = false;
                     ServiceMessage = "";
                     StartEnabled = !bgw.IsBusy;
                     CancelEnabled = bgw.IsBusy;

@@ -136,11 +136,12 @@ namespace DbControl.ViewModel {
             ICollectionView collection = CollectionViewSource.GetDefaultView(Workspaces);
             Type type = collection.CurrentItem.GetType();
 
-            // Save acts only when the current page is the paths page. The other pages are not
-            // saved here.
+            // Save acts only when the current page is the paths page and its paths are valid. The
+            // other pages are not saved here.
             if (type.Name == "AppPathsViewModel") {
                 AppPathsViewModel appPathsVM = Workspaces.FirstOrDefault(vm => vm is AppPathsViewModel) as AppPathsViewModel;
-                appPathsVM.Save();
+                if (appPathsVM.SaveCommand.CanExecute(null))
+                    appPathsVM.Save();
             }
         }
 
@@ -150,6 +151,8 @@ namespace DbControl.ViewModel {
         /// </summary>
         private void Load() {
 
+            // A repeated load replaces the pages instead of adding a second set.
+            this.Workspaces.Clear();
             // Show AppPaths
             AppPathsViewModel appPathsVM = new AppPathsViewModel();
             this.Workspaces.Add(appPathsVM);

@@ -360,15 +360,17 @@ namespace DbControl.ViewModel
             {
                 // Opens a connection to the scheduler on the task's server with the current
                 // credentials; an unreachable server surfaces as FileNotFoundException below.
-                TaskService ts = new TaskService(Location.Name, null, null, (string)null, false);
-                // The task is removed from the server first, then from the repository and the
-                // saved factory model, in that order.
-                ts.RootFolder.DeleteTask(Name, true);
-                _taskObjectRepository.RemoveTask(TaskObject);
-                _factoryModel.RemoveScheduledTask(Line.Name, Name);
-                _factoryModel.SaveToXML();
-                string msg1 = Name + ": " + LangResource.LangResource.STaskMsgTaskDelete;
-                UiMessage.Display(msg1, "", UiMessage.eType.Info);
+                using (TaskService ts = new TaskService(Location.Name, null, null, (string)null, false))
+                {
+                    // The task is removed from the server first, then from the repository and the
+                    // saved factory model, in that order.
+                    ts.RootFolder.DeleteTask(Name, true);
+                    _taskObjectRepository.RemoveTask(TaskObject);
+                    _factoryModel.RemoveScheduledTask(Line.Name, Name);
+                    _factoryModel.SaveToXML();
+                    string msg1 = Name + ": " + LangResource.LangResource.STaskMsgTaskDelete;
+                    UiMessage.Display(msg1, "", UiMessage.eType.Info);
+                }
             }
             catch (FileNotFoundException)
             {
@@ -608,10 +610,10 @@ namespace DbControl.ViewModel
                                 TaskType = Model.TaskType.CleanupDb;
                                 ActionCollection acs = td.Actions;
                                 ExecAction ea = acs[0] as ExecAction;
-                                // Takes the arguments from "exe" onward, for example: exe" L1
-                                // gives args[1] = L1. This only works when the tool path ends in
+                                // Takes the arguments from "exe" onward, for example: exe" L 1
+                                // gives args[1] = L 1. This only works when the tool path ends in
                                 // "exe".
-                                string[] args = (ea.Arguments.Substring(ea.Arguments.IndexOf("exe"))).Split(' ');
+                                string[] args = (ea.Arguments.Substring(ea.Arguments.IndexOf("exe"))).Split(new[] { ' ' }, 2);
                                 // The field is cleared directly because the Line setter ignores
                                 // null; this makes the setter below always raise its notification.
                                 line = null;
